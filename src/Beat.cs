@@ -1,52 +1,5 @@
 namespace NekoChord
 {
-	/// <summary>拍子の定義で使う分子</summary>
-	public enum Numerator
-	{
-		/// <summary>4拍子</summary>
-		_4 = 4,
-
-		/// <summary>5拍子</summary>
-		_5 = 5,
-
-		/// <summary>6拍子</summary>
-		_6 = 6,
-
-		/// <summary>7拍子</summary>
-		_7 = 7,
-
-		/// <summary>9拍子</summary>
-		_9 = 9,
-
-		/// <summary>12拍子</summary>
-		_12 = 12
-	}
-
-	/// <summary>拍子の定義で使う分母</summary>
-	public enum Denominator
-	{
-		/// <summary>全音符単位</summary>
-		_1 = 1,
-
-		/// <summary>2分音符単位</summary>
-		_2 = 2,
-
-		/// <summary>4分音符単位</summary>
-		_4 = 4,
-
-		/// <summary>8分音符単位</summary>
-		_8 = 8,
-
-		/// <summary>16分音符単位</summary>
-		_16 = 16,
-
-		/// <summary>32分音符単位</summary>
-		_32 = 32,
-
-		/// <summary>64分音符単位</summary>
-		_64 = 64
-	}
-
 	/// <summary>拍子を示すデータ</summary>
 	public class Beat
 	{

@@ -13,7 +13,7 @@ namespace NekoChord {
         /// </summary>
         public static async Task<(IList<SuggestionResult> Chords, IList<Highlight> Highlights)?> Execute(AppModel model, CancellationTokenSource token) {
             IList<SuggestionResult> chords;
-            if (model.Keyboard.DisplayMode == DisplayMode.Intersection) {
+            if (model.Keyboard.DisplayMode == DisplayMode.Intersect) {
                 chords = await GetIntersectionChords(model, token);
 
             } else if (model.Keyboard.DisplayMode == DisplayMode.Stacked) {
@@ -482,7 +482,7 @@ namespace NekoChord {
                         // cursor is subtracted. In intersection mode it ends at the earliest note
                         // end, and in union mode at the latest. A mode that is none of these keeps
                         // 0.
-                        if (model.Keyboard.DisplayMode == DisplayMode.Intersection) {
+                        if (model.Keyboard.DisplayMode == DisplayMode.Intersect) {
                             // 交差音は一番効果が短い音にまで長さを制限する
                             length = int.MaxValue;
                             foreach (var part in model.Editor.Score.Parts) {

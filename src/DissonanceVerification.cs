@@ -227,11 +227,11 @@ namespace NekoChord
         /// <summary>不協和音の検出を行う</summary>
         private static IList<DissonanceError> VerifyDissonance(AppModel model, VerificationUnit target, IList<ChordSetting> chord2, IList<ChordSetting> chord3, IList<ChordSetting> chord4, IList<ChordSetting> chord5, IList<ChordSetting> chord6, System.Threading.CancellationTokenSource token)
         {
-            // Any type other than All uses the stacked check. The stacked check only consults the
+            // Any type other than AllCombination uses the stacked check. The stacked check only consults the
             // two-note settings.
             switch (model.VerificationSetting.VerificationType)
             {
-                case VerificationType.All:
+                case VerificationType.AllCombination:
                     return VerifyDissonanceForAllCombinations(model, target, chord2, chord3, chord4, chord5, chord6, token);
                 default:
                     return VerifyDissonanceForStackedChord(model, target, chord2, token);

@@ -133,7 +133,7 @@ namespace NekoChord
                                     dls.Instruments[nth].Keys[k] = new Waveform
                                     {
                                         Data = waveF,
-                                        LoopType = loopType == 0 ? LoopType.Forward : LoopType.Off,
+                                        LoopType = loopType == 0 ? LoopType.Continue : LoopType.Release,
                                         LoopStartIndex = (int)(loopStartPoint * ratio * ratioF),
                                         LoopLength = (int)(loopLength * ratio * ratioF),
                                     };

@@ -380,14 +380,14 @@ namespace NekoChord
             // Modes not listed here leave the combo as it is.
             switch (Model.ToneSetting.ToneSetMode)
             {
-                case ToneSetMode.Default:
+                case ToneSetMode.All:
                     this.settingWindow.comboToneSetMode.SelectedIndex = 0;
                     break;
                 case ToneSetMode.KeynoteAndOvertones:
-                    this.settingWindow.comboToneSetMode.SelectedItem = 1;
+                    this.settingWindow.comboToneSetMode.SelectedIndex = 1;
                     break;
                 case ToneSetMode.DecayCurve:
-                    this.settingWindow.comboToneSetMode.SelectedItem = 2;
+                    this.settingWindow.comboToneSetMode.SelectedIndex = 2;
                     break;
                 default:
                     break;
@@ -431,7 +431,7 @@ namespace NekoChord
 
             var part = new Part()
             {
-                Instrument = Properties.Resources.WanekoInternalSoundSource,
+                Instrument = Properties.Resources.SolrivikInternalSoundSource,
             };
 
             var note = new Note(Pitch.ToAbsoluteKey(4, 9), 10, false);

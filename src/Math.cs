@@ -143,7 +143,7 @@ namespace NekoChord
         public const double TestPlayLength = 3000;
     }
 
-    public class MathUtil
+    public static class MathUtil
     {
         /// <summary>
         /// combination列挙を行う。
@@ -152,7 +152,7 @@ namespace NekoChord
         /// <param name="items">取得する元になるコレクション</param>
         /// <param name="r">取得する数</param>
         /// <returns>新たに生成した配列</returns>
-        public static IEnumerable<IEnumerable<T>> Combination<T>(IEnumerable<T> items, int r)
+        public static IEnumerable<IEnumerable<T>> Combination<T>(this IEnumerable<T> items, int r)
         {
             if (r == 0)
             {

@@ -3,46 +3,6 @@ using System.Reflection;
 
 
 namespace NekoChord {
-	#region OrderAttribute クラス
-
-	/// <summary>
-	/// 列挙型のメンバーを正しい順に並び替えるために、この属性をメンバーに付与する必要があります。
-	/// </summary>
-	[AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
-	sealed class OrderAttribute : Attribute {
-		#region プロパティー
-
-		/// <summary>
-		/// 列挙型メンバーが持つ、順番に並び替えることが可能なインデックスを取得します。
-		/// </summary>
-		public int Value { get; set; }
-
-		#endregion
-	}
-
-	#endregion
-
-	#region EnumExtensionクラス
-
-	static class EnumExtension {
-		#region 公開メソッド
-
-		/// <summary>
-		/// 指定した列挙型メンバーのOrderAttributeが持つ値を返します。
-		/// </summary>
-		/// <param name="enum">値を返したい、列挙型メンバー。</param>
-		/// <returns>列挙型メンバーが持つ、順番に並び替えることが可能なインデックス。</returns>
-
-		public static int GetOrder(this Enum @enum) {
-			// Every member needs an Order attribute; without one this call throws.
-			return @enum.GetType().GetField(@enum.ToString()).GetCustomAttribute<OrderAttribute>().Value;
-		}
-
-		#endregion
-	}
-
-	#endregion
-
 	#region NoteType列挙型
 
 	/// <summary>

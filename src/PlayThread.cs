@@ -162,7 +162,7 @@ namespace NekoChord
 			double ticks = seconds[model.Editor.Cursor] * 22050;
 			Wave = task.Result.Skip((int)ticks).ToArray();  // play only after cursor
 
-			var voiceTask = Sound.Play(Wave, block: true); // smooth playing
+			var voiceTask = Sound.Play(Wave, playAsync: true); // smooth playing
 			while (!voiceTask.IsCompleted)
 			{ }
 		}

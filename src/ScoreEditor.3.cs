@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Input;
-using BasicToneEditorControl.ModelConstant;
 using System.Runtime.InteropServices;
 
 namespace NekoChord
@@ -17,28 +16,6 @@ namespace NekoChord
     /// </summary>
     partial class ScoreEditor : Grid
     {
-        /// <summary>
-        /// 曲エディターのキャンバス
-        /// </summary>
-        private Canvas canvasEditor = null;
-
-        /// <summary>
-        /// 曲エディターの左上端を(0, 0)とした時の、
-        /// ノートの挿入開始座標です。
-        /// </summary>
-        private Point? insertStartPoint = null;
-
-        /// <summary>
-        /// 曲エディターの左上端を(0, 0)とした時の、
-        /// 選択範囲の始点の座標です。
-        /// </summary>
-        private Point? selectionStartPoint = null;
-
-        /// <summary>
-        /// 表示されている　ノートのビューのリストです。
-        /// </summary>
-        private IDictionary<Location, EditorNote> notes = null;
-
         /// <summary>
         /// ノートの挿入を確定する時に実行されます。
         /// ノートを挿入します。

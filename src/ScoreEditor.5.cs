@@ -386,7 +386,7 @@ namespace NekoChord
                 }
                 // The internal sound source is always added as the last choice, after the loaded
                 // instruments.
-                instrument.Items.Add(Properties.Resources.WanekoInternalSoundSource);
+                instrument.Items.Add(Properties.Resources.SolrivikInternalSoundSource);
                 // The selection goes by display name, so if a part's instrument matches no item,
                 // nothing is selected.
                 instrument.SelectedItem = MainWindow.Model.Editor.Score.Parts[i].Instrument;

@@ -10,7 +10,6 @@ using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
 using System.Windows.Shapes;
 
-using NekoChord.Sound;
 
 namespace NekoChord {
 	partial class ScoreEditor: Grid {

@@ -405,7 +405,7 @@ namespace NekoChord
 		/// Handled is set only when RoutedEvent is set. Arguments built without a routed event are
 		/// left as they are.
 		/// </summary>
-		private static void SetHandled(RoutedEventArgs e)
+		private void SetHandled(RoutedEventArgs e)
 		{
 			if (e.RoutedEvent != null)
 			{

@@ -101,7 +101,7 @@ namespace NekoChord
 
         public static async Task PlaySimpleNote(int key, int volume, NoteType length, string instrument)
         {
-            var note = new Note(key, volume);
+            var note = new Note(key, volume, false);
             var part = new Part { Instrument = instrument };
             // Repeats the note across "length" positions, so the cast value of NoteType is the
             // note's length in positions.
@@ -129,7 +129,7 @@ namespace NekoChord
             IDictionary<int, int> tempos
         )
         {
-            if (part.Instrument == Properties.Resources.WanekoInternalSoundSource)
+            if (part.Instrument == Properties.Resources.SolrivikInternalSoundSource)
                 return PrepareNoteSoundSourceInternal(part, startPosition, overtoneRatios, decayRatios, tempos);
             return PrepareNoteSoundSourceExternal(part, startPosition, part.Instrument, tempos);
         }

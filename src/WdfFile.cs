@@ -295,7 +295,7 @@ namespace NekoChord {
 
             var partTypes = new List<PartType>();
             string mml = "MML@";
-            foreach(Track track in Track.ConvertFrom(chords)) {
+            foreach(Legacy.Track track in Legacy.Track.ConvertFrom(chords)) {
                 if(!IsEmpty(track.Melody)) {
                     mml += PartToMml(track.Melody, window.Length) + ","; partTypes.Add(PartType.Melody);
                 }
