@@ -237,6 +237,31 @@ namespace NekoChord {
 		}
 
 		/// <summary>
+		/// 学習データとして、旋律パートごとに小節あたりの旋律と根音の周波数比を取得します。
+		/// The ratio is the one the network is fed, melody over root. A bar that lacks either gives
+		/// NaN.
+		/// </summary>
+		internal static IList<IList<double>> GetTrainData() {
+
+			var parts = MainWindow.Model.Editor.Score.Parts;
+			var rootKeys = Enumerable.Range(0, parts.Count).Where(i => parts[i].Type == PartType.Root).Select(GetReferenceMelodyKeysPerBar).ToList();
+			var result = new List<IList<double>>();
+
+			for (int i = 0; i < parts.Count; i++) {
+				if (parts[i].Type != PartType.Melody) {
+					continue;
+				}
+				// The bar's root is the lowest of the root parts' first notes, as in GetRootKeysPerBar.
+				result.Add(GetReferenceMelodyKeysPerBar(i).Select((melodyKey, bar) => {
+					var rootKey = rootKeys.Select(keys => keys[bar]).Where(key => key >= 0).DefaultIfEmpty(-1).Min();
+					return melodyKey >= 0 && rootKey >= 0 ? Frequency.Of[melodyKey] / Frequency.Of[rootKey] : double.NaN;
+				}).ToList());
+			}
+
+			return result;
+		}
+
+		/// <summary>
 		/// 小節あたりの参照旋律を絶対音階の数列で取得します。存在しない場合は負の数が入ります。
 		/// </summary>
 		private static IList<int> GetReferenceMelodyKeysPerBar(int referenceMelodyPart) {

@@ -659,8 +659,9 @@ namespace NekoChord
                 // This runs after every part is added, so it sees the empty melody part and every
                 // chord part.
                 ModelUtil.CeilingPartsLengthToLongest(MainWindow.Model);
-                SuccessfullyClosed = true;
                 Close();
+                // Must follow Close(), because the Closed handler sets this back to false.
+                SuccessfullyClosed = true;
             }
             catch (Exception ex)
             {

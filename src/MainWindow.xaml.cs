@@ -590,16 +590,7 @@ namespace NekoChord
                         };
                         if (dialogFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                         {
-                            // The .wdf check ignores case. Any other name, whatever its extension,
-                            // is saved with MmiFile.
-                            if (dialogFile.FileName.ToLower().EndsWith(".wdf"))
-                            {
-                                new WdfFile() { Score = Model.Editor.Score }.Save(dialogFile.FileName);
-                            }
-                            else
-                            {
-                                new MmiFile() { Score = Model.Editor.Score }.Save(dialogFile.FileName);
-                            }
+                            SaveTo(dialogFile.FileName);
                             // Exit code -2 follows only a save that returned. Cancelling the file
                             // dialog returns, and the application keeps running.
                             Environment.Exit(-2);
@@ -623,8 +614,14 @@ namespace NekoChord
                 };
                 if (dialogFile.ShowDialog() == System.Windows.Forms.DialogResult.OK)
                 {
-                    using (new StreamWriter(dialogFile.FileName))
+                    // One line per melody part, one melody-to-root frequency ratio per bar; a bar that
+                    // lacks either note is left empty.
+                    using (var writer = new StreamWriter(dialogFile.FileName))
                     {
+                        foreach (var ratios in ChordGeneration.GetTrainData())
+                        {
+                            writer.WriteLine(string.Join(",", ratios.Select(r => double.IsNaN(r) ? "" : r.ToString(System.Globalization.CultureInfo.InvariantCulture))));
+                        }
                     }
                 }
             }

@@ -88,7 +88,7 @@ namespace NekoChord
             {
                 // The scan must reach the last tempo change, or a change inside a trailing rest
                 // would be lost.
-                pos = Math.Max(tempo.Value, pos);
+                pos = Math.Max(tempo.Key, pos);
             }
 
             // 最終位置まで走査

@@ -44,6 +44,14 @@ namespace NekoChord
 
         }
 
+        /// <summary>
+        /// The chords of a progression are edited in the detail grid, not as a summary column.
+        /// </summary>
+        private void ProgressionColumnGenerating(object sender, DataGridAutoGeneratingColumnEventArgs e)
+        {
+            if (e.PropertyType == typeof(ProgressionSettingModel.DetailDataTable)) { e.Cancel = true; }
+        }
+
     }
 
 }

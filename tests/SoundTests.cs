@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using Xunit;
+
+namespace NekoChord.Tests
+{
+    public class SoundTests
+    {
+        // A frequency on an exact FFT bin (40 of 2048 at 22050 Hz), so spectra do not leak.
+        private const double Tone = 22050.0 * 40 / 2048;
+
+        private static byte[] Cat(params byte[][] parts) => parts.SelectMany(p => p).ToArray();
+
+        private static byte[] U16(params int[] values) => values.SelectMany(v => BitConverter.GetBytes((ushort)v)).ToArray();
+
+        private static byte[] U32(params int[] values) => values.SelectMany(v => BitConverter.GetBytes(v)).ToArray();
+
+        // A RIFF chunk, padded to an even length.
+        private static byte[] Chunk(string id, params byte[][] body)
+        {
+            var data = Cat(body);
+            return Cat(Encoding.ASCII.GetBytes(id), U32(data.Length), data, new byte[data.Length % 2]);
+        }
+
+        private static byte[] List(string type, params byte[][] body) => Chunk("LIST", Encoding.ASCII.GetBytes(type), Cat(body));
+
+        private static byte[] Info(string name) => List("INFO", Chunk("INAM", Encoding.ASCII.GetBytes(name + "\0")));
+
+        private static byte[] Instrument(string name, int lowKey, int highKey, int wave) =>
+            List("ins ", Info(name), Chunk("insh", U32(1, 0, 0)),
+                List("lrgn", List("rgn ", Chunk("rgnh", U16(lowKey, highKey, 0, 127, 0, 0, 0)), Chunk("wlnk", U16(0, 0), U32(1, wave)))));
+
+        private static byte[] WaveList(string name, short[] samples, int loopStart, int loopLength) =>
+            List("wave", Info(name),
+                Chunk("fmt ", U16(1, 1), U32(44100, 88200), U16(2, 16, 0)),
+                Chunk("wsmp", U32(20), U16(60, 0), U32(0, 0, 1), U32(16, 0, loopStart, loopLength)),
+                Chunk("data", samples.SelectMany(BitConverter.GetBytes).ToArray()));
+
+        [Fact]
+        public void DlsInstrumentIsResampledAndRetunedOntoEveryKey()
+        {
+            Frequency.Init(440);
+            var samples = Enumerable.Repeat((short)1000, 64).ToArray();
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dls");
+            File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("DLS "),
+                Chunk("colh", U32(2)),
+                // DLS keys 48..72 are the program's keys 36..60; "Mystery" names no known pitch.
+                List("lins", Instrument("Piano", 48, 72, 0), Instrument("Strings", 0, 127, 1)),
+                List("wvpl", WaveList("Piano_4C_Renew", samples, 16, 32), WaveList("Mystery", samples, 0, 0))));
+
+            var instruments = Dls.Parse(file).Instruments;
+
+            var piano = Assert.Single(instruments);
+            Assert.Equal("Piano", piano.Name);
+            Assert.All(piano.Keys, Assert.NotNull);
+            // Key 48 is the sample's own pitch: halved from 44100 Hz to 22050 Hz, loop points
+            // halved with it, and smoothed once per transform (1000 * 0.8 * 0.8).
+            var own = piano.Keys[48];
+            Assert.Equal(32, own.Data.Length);
+            Assert.Equal(640, own.Data[0]);
+            Assert.Equal((8, 16, LoopType.Continue), (own.LoopStartIndex, own.LoopLength, own.LoopType));
+            // An octave lower the same sample is stretched to twice the length.
+            Assert.InRange(piano.Keys[36].Data.Length, 63, 64);
+            Assert.InRange(piano.Keys[36].LoopStartIndex, 15, 16);
+        }
+
+        [Fact]
+        public void SynthesizedToneSurvivesAWaveFileAndItsOvertonesAndDecayAreMeasured()
+        {
+            Frequency.Init(440);
+            var synthesized = Sound.GenerateSingleWave(Tone, 10000, 1500, new[] { 1, 0.5, 0.25 }, new double[] { 1, 1 });
+            var wave = new Wave { Body = synthesized.Select(x => (short)x).ToArray() };
+            wave.InitHeaderByBody(22050);
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".wav");
+            using (var stream = File.Create(file)) wave.WriteTo(stream);
+
+            var read = Wave.ReadFrom(file);
+
+            Assert.Equal(44 + wave.Body.Length * 2, new FileInfo(file).Length);
+            Assert.Equal((22050, 1, 16, 1500), (read.Header.SamplingRate, read.Header.Channel, read.Header.BitPerSample, read.Header.PlayTimeMsec));
+            Assert.Equal(wave.Body, read.Body);
+            var overtones = ToneAnalysis.ExecuteForOvertones(read, 4);
+            Assert.Equal(new[] { 1, 0.5, 0.25, 0 }, overtones.Select(r => Math.Round(r, 2)));
+
+            // The second half at half the amplitude decays to 0.5.
+            for (int i = read.Body.Length / 2; i < read.Body.Length; i++) read.Body[i] /= 2;
+            var decays = ToneAnalysis.ExecuteForDecays(read, 2);
+            Assert.Equal(1, decays[0]);
+            Assert.InRange(decays[1], 0.49, 0.52);
+        }
+
+        [Fact]
+        public void WaveReadingKeepsTheFirstChannelAndAnalysisFallsBackOnSilence()
+        {
+            // Stereo 16-bit with an unknown chunk before fmt and a data size past the end of file.
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".wav");
+            File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("WAVE"),
+                Chunk("LIST", Encoding.ASCII.GetBytes("info")),
+                Chunk("fmt ", U16(1, 2), U32(8000, 32000), U16(4, 16)),
+                Encoding.ASCII.GetBytes("data"), U32(100), U16(1, 0xFFFF, 2, 0xFFFE, 3, 0xFFFD)));
+
+            var read = Wave.ReadFrom(file);
+
+            Assert.Equal(new short[] { 1, 2, 3 }, read.Body);
+            Assert.Equal(2, read.Header.Channel);
+
+            var silence = new Wave { Body = new short[1000] };
+            Assert.Equal(new double[] { 1, 0, 0 }, ToneAnalysis.ExecuteForOvertones(silence, 3));
+            Assert.Equal(new double[] { 1, 1, 1 }, ToneAnalysis.ExecuteForDecays(silence, 3));
+        }
+    }
+}
