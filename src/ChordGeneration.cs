@@ -64,9 +64,9 @@ namespace NekoChord {
 					bar = MainWindow.Model.Editor.Score.Beats[position];
 				}
 
-				// Bars with no target key are skipped. The bar size is still recorded so the next
-				// bar can look back over this one.
-				if (melodyKeys[barIndex] == -1) {
+				// Bars with no target key, and bars that keep the reference part's own note, are
+				// skipped. The bar size is still recorded so the next bar can look back over this one.
+				if (melodyKeys[barIndex] == -1 || referenceKeys[barIndex] != -1) {
 					beforeBarPosition = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;
@@ -244,7 +244,7 @@ namespace NekoChord {
 		internal static IList<IList<double>> GetTrainData() {
 
 			var parts = MainWindow.Model.Editor.Score.Parts;
-			var rootKeys = Enumerable.Range(0, parts.Count).Where(i => parts[i].Type == PartType.Root).Select(GetReferenceMelodyKeysPerBar).ToList();
+			var rootKeys = Enumerable.Range(0, parts.Count).Where(i => parts[i].Type == PartType.Root).Select(GetReferenceRootKeysPerBar).ToList();
 			var result = new List<IList<double>>();
 
 			for (int i = 0; i < parts.Count; i++) {
@@ -444,7 +444,7 @@ namespace NekoChord {
 					bar = MainWindow.Model.Editor.Score.Beats[position];
 				}
 
-				if (rootKeys[barIndex] == -1) {
+				if (rootKeys[barIndex] == -1 || referenceRootKeys[barIndex] != -1) {
 					beforeBarPosition = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;

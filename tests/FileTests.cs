@@ -144,11 +144,45 @@ namespace NekoChord.Tests
                 Assert.True(chords.AddLowerAsChord);
                 Assert.Equal(new[] { "True Major 1.25 1.2", "False Fifth 1.5" },
                     chords.Chords.Select(c => c.IsFavorite + " " + c.Name + " " + string.Join(" ", c.Ratios)));
+
+                new ProgressionSettingFile
+                {
+                    Progressions =
+                    {
+                        new ProgressionPrimitive { Name = "Pop", Description = "C-G", Chords = { new ProgressionChord { Keys = { 36, 40, 43 } }, new ProgressionChord { Keys = { 43, 47, 50, 53 } } } },
+                        new ProgressionPrimitive { Name = "Empty", Description = "" },
+                    },
+                }.Save();
+                var progressions = ProgressionSettingFile.LoadFrom(".", out error);
+                Assert.Null(error);
+                Assert.Equal(new[] { "Pop C-G 36 40 43/43 47 50 53", "Empty  " },
+                    progressions.Progressions.Select(p => p.Name + " " + p.Description + " " + string.Join("/", p.Chords.Select(c => string.Join(" ", c.Keys)))));
             }
             finally
             {
                 Environment.CurrentDirectory = previous;
             }
+        }
+
+        [Fact]
+        public void ShippedChordsAndProgressionsLoadIntoTheSettingsThatDetectionAndTheWizardUse()
+        {
+            Frequency.Init(440);
+            var model = new AppModel();
+            model.SetInitialValue();
+            model.ChordSetting.All = ChordSettingFile.LoadFrom(AppContext.BaseDirectory, out var error).Chords;
+            Assert.Null(error);
+            model.ProgressionSetting.All = ProgressionSettingFile.LoadFrom(AppContext.BaseDirectory, out error).Progressions;
+            Assert.Null(error);
+            Assert.Contains("Pop", model.ProgressionSetting.All.Select(p => p.Name));
+
+            // A-C-E over the root A is the shipped minor triad.
+            Put(model.Editor.Score.Parts[2], 0, 96, 45, 10);
+            Put(model.Editor.Score.Parts[1], 0, 96, 48, 10);
+            Put(model.Editor.Score.Parts[0], 0, 96, 52, 10);
+            var chord = ChordDetection.Execute(model, 0, new System.Threading.CancellationTokenSource());
+            Assert.Equal("A Minor", chord.Name);
+            Assert.Equal(new[] { 45, 48, 52 }, chord.Keys);
         }
 
         [Fact]

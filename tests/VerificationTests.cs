@@ -128,5 +128,24 @@ namespace NekoChord.Tests
                 "0:96-2:96 Hidden octaves with the previous chord",
             }, await Verify(model));
         }
+
+        [Fact]
+        public async Task OutOfKeyMarksEachNoteOffTheCMajorScaleAtItsFirstTick()
+        {
+            var model = NewModel();
+            Put(model, 0, 0, 96, 61);
+            Put(model, 0, 96, 96, 62);
+            Put(model, 0, 192, 96, 62);
+            Put(model, 1, 96, 192, 66);
+            Assert.Empty(await KeyVerification.Execute(model, new CancellationTokenSource()));
+
+            model.VerificationSetting.CheckOutOfKey = true;
+            var errors = await KeyVerification.Execute(model, new CancellationTokenSource());
+            Assert.Equal(new[] { "0:0 Out of key", "1:96 Out of key" }, errors.Select(e => $"{e.Note.Part}:{e.Note.Tick} {e.Message}"));
+
+            var cancelled = new CancellationTokenSource();
+            cancelled.Cancel();
+            Assert.Null(await KeyVerification.Execute(model, cancelled));
+        }
     }
 }
