@@ -126,6 +126,14 @@ namespace NekoChord
 
         private static void SaveSettingFiles()
         {
+            SaveBasicSetting();
+            SaveToneSetting();
+            SaveChordSetting();
+            SaveProgressionSetting();
+        }
+
+        private static void SaveBasicSetting()
+        {
             new BasicSettingFile
             {
                 DlsFolder = Model.BasicSetting.DlsFolder,
@@ -135,6 +143,10 @@ namespace NekoChord
                 AllowOcturveJumpGenerate = Model.BasicSetting.AllowOcturveJump,
                 FavoritePreferentially = Model.BasicSetting.FavoritePreferentially,
             }.Save();
+        }
+
+        private static void SaveToneSetting()
+        {
             new ToneSettingFile
             {
                 DefaultInstrument = Model.ToneSetting.DefaultInstrument,
@@ -142,7 +154,15 @@ namespace NekoChord
                 OvertoneRatios = Model.ToneSetting.OvertoneRatios,
                 DecayRatios = Model.ToneSetting.DecayRatios,
             }.Save();
+        }
+
+        private static void SaveChordSetting()
+        {
             new ChordSettingFile { AddLowerAsChord = Model.ChordSetting.AddLowerAsChord, Chords = Model.ChordSetting.All }.Save();
+        }
+
+        private static void SaveProgressionSetting()
+        {
             new ProgressionSettingFile { Progressions = Model.ProgressionSetting.All }.Save();
         }
 
@@ -686,7 +706,7 @@ namespace NekoChord
             Model.BasicSetting.AvoidConsecutiveHidden = this.settingWindow.checkAvoidContinuousHidden.IsChecked == true;
             Model.BasicSetting.AllowOcturveJump = this.settingWindow.checkOcturveJump.IsChecked == true;
             Model.BasicSetting.FavoritePreferentially = this.settingWindow.checkFavoritePreferentially.IsChecked == true;
-            SaveSettingFiles();
+            SaveBasicSetting();
         }
 
         private void FolderChangeClicked(object sender, RoutedEventArgs e)
@@ -700,7 +720,7 @@ namespace NekoChord
                 }
                 Model.BasicSetting.DlsFolder = dialog.SelectedPath;
                 var (instruments, files) = Sound.Init(dialog.SelectedPath);
-                SaveSettingFiles();
+                SaveBasicSetting();
                 this.UpdateViewInstruments();
                 this.UpdateViews(this.UpdateViewBasicSetting, this.UpdateViewDlsSetting, this.editor.UpdateView);
                 this.settingWindow.textMessage.Text = Properties.Resources.Loaded + ": " + instruments + "/" + files;
@@ -714,7 +734,7 @@ namespace NekoChord
         private void ChordSettingChanged(object sender, EventArgs e)
         {
             Model.ChordSetting.AddLowerAsChord = this.settingWindow.checkSameChord.IsChecked == true;
-            SaveSettingFiles();
+            SaveChordSetting();
             Analyze();
         }
 
@@ -725,12 +745,12 @@ namespace NekoChord
 
         private void ImportChordSettingClicked(object sender, RoutedEventArgs e)
         {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog() { Description = Properties.Resources.ImportSetting };
-            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            var folder = ChooseImportFolder();
+            if (folder == null)
             {
                 return;
             }
-            var file = ChordSettingFile.LoadFrom(dialog.SelectedPath, out var error);
+            var file = ChordSettingFile.LoadFrom(folder, out var error);
             if (error != null)
             {
                 this.settingWindow.textMessage.Text = error;
@@ -741,14 +761,23 @@ namespace NekoChord
                 Model.ChordSetting.All = file.Chords;
                 Model.ChordSetting.AddLowerAsChord = file.AddLowerAsChord;
             }, this.UpdateViewChordSetting);
-            SaveSettingFiles();
+            SaveChordSetting();
             this.settingWindow.textMessage.Text = Properties.Resources.ImportExecuted;
             Analyze();
         }
 
+        /// <summary>
+        /// The folder to import settings from; null when the dialog is cancelled.
+        /// </summary>
+        private static string ChooseImportFolder()
+        {
+            var dialog = new System.Windows.Forms.FolderBrowserDialog() { Description = Properties.Resources.ImportSetting };
+            return dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK ? dialog.SelectedPath : null;
+        }
+
         private void ProgressionSettingChanged(object sender, EventArgs e)
         {
-            SaveSettingFiles();
+            SaveProgressionSetting();
         }
 
         private void ProgressionSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -761,24 +790,24 @@ namespace NekoChord
         {
             // UpdateViews hooks the new row's chord table as well.
             this.UpdateViews(() => Model.ProgressionSetting.Settings.Rows.Add(Properties.Resources.NewProgression, "", new ProgressionSettingModel.DetailDataTable()), this.UpdateViewProgressionSetting);
-            SaveSettingFiles();
+            SaveProgressionSetting();
         }
 
         private void ImportProgressionClicked(object sender, RoutedEventArgs e)
         {
-            var dialog = new System.Windows.Forms.FolderBrowserDialog() { Description = Properties.Resources.ImportSetting };
-            if (dialog.ShowDialog() != System.Windows.Forms.DialogResult.OK)
+            var folder = ChooseImportFolder();
+            if (folder == null)
             {
                 return;
             }
-            var file = ProgressionSettingFile.LoadFrom(dialog.SelectedPath, out var error);
+            var file = ProgressionSettingFile.LoadFrom(folder, out var error);
             if (error != null)
             {
                 this.settingWindow.textMessage.Text = error;
                 return;
             }
             this.UpdateViews(() => Model.ProgressionSetting.All = file.Progressions, this.UpdateViewProgressionSetting);
-            SaveSettingFiles();
+            SaveProgressionSetting();
             this.settingWindow.textMessage.Text = Properties.Resources.ImportExecuted;
         }
 
@@ -796,7 +825,7 @@ namespace NekoChord
             Model.ToneSetting.DecayRatios = this.settingWindow.DecaySliders.Select(s => s.Value).ToList();
             Model.ToneSetting.DisplayStartPositionManual = this.settingWindow.sliderDisplayStartPositionManual.Value;
             Model.ToneSetting.DisplayRangeManual = this.settingWindow.sliderDisplayRangeManual.Value;
-            SaveSettingFiles();
+            SaveToneSetting();
             this.UpdateViews(this.UpdateViewToneSetting);
         }
 
@@ -804,7 +833,7 @@ namespace NekoChord
         {
             Model.ToneSetting.Tuning = this.settingWindow.radioTuning442.IsChecked == true ? TuningMode.Hz442 : TuningMode.Hz440;
             Frequency.Init(Model.ToneSetting.Tuning == TuningMode.Hz442 ? 442 : 440);
-            SaveSettingFiles();
+            SaveToneSetting();
             this.UpdateViews(this.UpdateViewToneSetting);
             this.settingWindow.textMessage.Text = Model.ToneSetting.Tuning == TuningMode.Hz442 ? Properties.Resources.Tuning442Selected : Properties.Resources.Tuning440Selected;
         }
@@ -833,7 +862,7 @@ namespace NekoChord
                 });
                 Model.ToneSetting.OvertoneRatios = overtones ?? Model.ToneSetting.OvertoneRatios;
                 Model.ToneSetting.DecayRatios = decays ?? Model.ToneSetting.DecayRatios;
-                SaveSettingFiles();
+                SaveToneSetting();
                 this.UpdateViews(this.UpdateViewToneSetting);
                 this.settingWindow.textMessage.Text = Properties.Resources.AnalysisCompleted;
             }
