@@ -183,6 +183,14 @@ namespace NekoChord.Tests
             var chord = ChordDetection.Execute(model, 0, new System.Threading.CancellationTokenSource());
             Assert.Equal("A Minor", chord.Name);
             Assert.Equal(new[] { 45, 48, 52 }, chord.Keys);
+
+            // F3-A3-C5 is a triad out of root position: its pairs are the shipped intervals.
+            Put(model.Editor.Score.Parts[2], 96, 96, 41, 10);
+            Put(model.Editor.Score.Parts[1], 96, 96, 45, 10);
+            Put(model.Editor.Score.Parts[0], 96, 96, 60, 10);
+            model.VerificationSetting.CheckDissonance = true;
+            MainWindow.Model = model;
+            Assert.Empty(DissonanceVerification.Execute(model, new System.Threading.CancellationTokenSource()).Result);
         }
 
         [Fact]
