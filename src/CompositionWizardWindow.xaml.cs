@@ -34,6 +34,8 @@ namespace NekoChord
                 comboNumerator.Items.Add(item);
             foreach (int item in Enum.GetValues(typeof(Denominator)))
                 comboDenominator.Items.Add(item);
+            foreach (int item in new[] { 4, 8, 16, 32 })
+                comboLength.Items.Add(item);
             Closed += (s, e) =>
             {
                 SuccessfullyClosed = false;
@@ -315,7 +317,7 @@ namespace NekoChord
             {
                 // The selected length is written to every part, so they all share one MaxLength.
                 foreach (var part in Model.Parts)
-                    part.MaxLength = int.Parse((comboLength.SelectedItem as ComboBoxItem).Content.ToString());
+                    part.MaxLength = (int)comboLength.SelectedItem;
                 UpdateView();
             }
             catch (Exception ex)

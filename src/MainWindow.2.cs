@@ -81,6 +81,8 @@ namespace NekoChord
             this.savedScore = Model.Editor.Score.Clone();
             this.editor.SettingChangeStarted += EditorEditStarted;
             this.editor.EditStarted += EditorEditStarted;
+            this.editor.SettingChanging += EditorEditStarted;
+            this.editor.Editing += EditorEditStarted;
             this.editor.SettingChangeCompleted += (s, e) => Analyze();
             this.editor.EditCompleted += (s, e) => Analyze();
             this.editor.ErrorCaused += (s, e) => ShowSystemMessage(e.Message);
@@ -833,8 +835,10 @@ namespace NekoChord
         {
             Model.ToneSetting.Tuning = this.settingWindow.radioTuning442.IsChecked == true ? TuningMode.Hz442 : TuningMode.Hz440;
             Frequency.Init(Model.ToneSetting.Tuning == TuningMode.Hz442 ? 442 : 440);
+            // The DLS instruments were resampled to the old tuning when they were loaded.
+            Sound.Init(Model.BasicSetting.DlsFolder);
             SaveToneSetting();
-            this.UpdateViews(this.UpdateViewToneSetting);
+            this.UpdateViews(this.UpdateViewInstruments, this.UpdateViewToneSetting);
             this.settingWindow.textMessage.Text = Model.ToneSetting.Tuning == TuningMode.Hz442 ? Properties.Resources.Tuning442Selected : Properties.Resources.Tuning440Selected;
         }
 

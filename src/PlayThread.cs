@@ -203,10 +203,11 @@ namespace NekoChord
 		}
 
 		/// <summary>
-		/// The thread ends only after any current playback and the next poll.
+		/// Stops any current playback; the thread ends at its next poll.
 		/// </summary>
 		public static void Dispose()
 		{
+			stopRequired = true;
 			alive = false;
 		}
 	}

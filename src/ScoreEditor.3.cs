@@ -1060,8 +1060,8 @@ namespace NekoChord
             {
                 // Mmlをクリップボードから読み込む
                 var source = Clipboard.GetText();
-                // A missing text is reported as nothing copied, and the score is left unchanged.
-                if (source == null)
+                // A missing or empty text is reported as nothing copied, and the score is left unchanged.
+                if (string.IsNullOrEmpty(source))
                 {
                     return Properties.Resources.NothingCopied;
                 }

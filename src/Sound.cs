@@ -316,7 +316,8 @@ namespace NekoChord
                         tempos
                     ).Item1);
 
-            var compoundWave = new short[waves.Max(s => s.Length)];
+            // With every part muted the chord is silence.
+            var compoundWave = new short[waves.Select(s => s.Length).DefaultIfEmpty(0).Max()];
             foreach (short[] wave in waves)
                 for (int i = 0; i < wave.Length; i++)
                     compoundWave[i] += wave[i];

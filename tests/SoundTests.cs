@@ -111,5 +111,22 @@ namespace NekoChord.Tests
             Assert.Equal(new double[] { 1, 0, 0 }, ToneAnalysis.ExecuteForOvertones(silence, 3));
             Assert.Equal(new double[] { 1, 1, 1 }, ToneAnalysis.ExecuteForDecays(silence, 3));
         }
+
+        [Fact]
+        public async System.Threading.Tasks.Task LoudnessOfTheChordAtTheCursorIsZeroWhenEveryPartIsMuted()
+        {
+            Frequency.Init(440);
+            var model = new AppModel();
+            model.SetInitialValue();
+            MainWindow.Model = model;
+            var part = model.Editor.Score.Parts[0];
+            part.Instrument = NekoChord.Properties.Resources.SolrivikInternalSoundSource;
+            var note = new Note(60, 10, false);
+            for (int i = 0; i < 96; i++) part.Notes[i] = note;
+            Assert.True(await Loudness.Calculate(new System.Threading.CancellationTokenSource()) > 0);
+
+            foreach (var p in model.Editor.Score.Parts) p.Mute = true;
+            Assert.Equal(0, await Loudness.Calculate(new System.Threading.CancellationTokenSource()));
+        }
     }
 }
