@@ -9,6 +9,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Media;
 using System.Windows.Threading;
 
 namespace NekoChord
@@ -194,6 +195,11 @@ namespace NekoChord
         private void InstallEvents()
         {
             this.editor.InstallEvents();
+            this.editor.ScrollChanged += EditorScrollChanged;
+            this.editor.EditStarted += EditingKeysChanged;
+            this.editor.Editing += EditingKeysChanged;
+            this.editor.EditCompleted += EditingKeysChanged;
+            this.scrollKeyboard.PreviewMouseWheel += KeyboardMouseWheel;
 
             this.comboDisplayMode.SelectionChanged += KeyboardSettingChanged;
             this.checkFavoriteOnly.Checked += KeyboardSettingChanged;
@@ -253,6 +259,11 @@ namespace NekoChord
         private void UninstallEvents()
         {
             this.editor.UninstallEvents();
+            this.editor.ScrollChanged -= EditorScrollChanged;
+            this.editor.EditStarted -= EditingKeysChanged;
+            this.editor.Editing -= EditingKeysChanged;
+            this.editor.EditCompleted -= EditingKeysChanged;
+            this.scrollKeyboard.PreviewMouseWheel -= KeyboardMouseWheel;
 
             this.comboDisplayMode.SelectionChanged -= KeyboardSettingChanged;
             this.checkFavoriteOnly.Checked -= KeyboardSettingChanged;
@@ -339,12 +350,46 @@ namespace NekoChord
                 ShowSystemMessage(Properties.Resources.CannotEdit);
             }
         }
+
+        /// <summary>
+        /// The editor fills EditingKeys before it raises these events and clears them before the
+        /// last one; a refused edit clears them as soon as the event returns.
+        /// </summary>
+        private void EditingKeysChanged(object sender, EditorEventArgs e)
+        {
+            if (e.Cancel)
+            {
+                Model.Keyboard.EditingKeys.Clear();
+            }
+            this.UpdateViews(this.UpdateViewKeyboard);
+        }
+
+        /// <summary>
+        /// The keyboard stands level with the editor layer (the fifth row of the editor's grid)
+        /// and follows its vertical offset.
+        /// </summary>
+        private void EditorScrollChanged(object sender, ScrollChangedEventArgs e)
+        {
+            this.scrollKeyboard.Margin = new Thickness(0, this.editor.RowDefinitions.Take(4).Sum(r => r.ActualHeight), 0, 0);
+            this.scrollKeyboard.Height = this.editor.RowDefinitions[4].ActualHeight;
+            this.scrollKeyboard.ScrollToVerticalOffset(e.VerticalOffset);
+        }
+
+        /// <summary>
+        /// The wheel over the keyboard scrolls the editor, which the keyboard then follows.
+        /// </summary>
+        private void KeyboardMouseWheel(object sender, MouseWheelEventArgs e)
+        {
+            e.Handled = true;
+            this.editor.ScrollToVerticalOffset(this.scrollKeyboard.VerticalOffset - e.Delta);
+        }
         #endregion
 
         #region Update View
         private void UpdateViewAll()
         {
             this.editor.UpdateView();
+            this.UpdateViewKeyboard();
             this.UpdateViewSuggestions();
             this.UpdateViewChordProperty();
             this.UpdateViewVerificationSetting();
@@ -353,6 +398,29 @@ namespace NekoChord
             this.UpdateViewChordSetting();
             this.UpdateViewProgressionSetting();
             this.UpdateViewToneSetting();
+        }
+
+        /// <summary>
+        /// One key per editor row, highest first, padded at the bottom by the editor's horizontal
+        /// scrollbar; the keys being edited are marked.
+        /// </summary>
+        private void UpdateViewKeyboard()
+        {
+            if (this.panelKeyboard.Children.Count == 0)
+            {
+                for (int key = 107; key >= 0; key--)
+                {
+                    this.panelKeyboard.Children.Add(new TextBlock { Height = ScoreEditor.NoteHeight, FontSize = 7, Text = ChordSelectionWindow.ToKeyNames(new[] { key }), Tag = key });
+                }
+                this.panelKeyboard.Children.Add(new Border { Height = this.editor.ScrollHeight });
+            }
+            foreach (var text in this.panelKeyboard.Children.OfType<TextBlock>())
+            {
+                var key = (int)text.Tag;
+                var editing = Model.Keyboard.EditingKeys.Contains(key);
+                text.Background = editing ? Brushes.DarkOrange : Pitch.IsSharp(key) ? Brushes.Black : Brushes.White;
+                text.Foreground = Pitch.IsSharp(key) && !editing ? Brushes.White : Brushes.Black;
+            }
         }
 
         private void UpdateViewSuggestions()
