@@ -165,7 +165,7 @@ namespace NekoChord.Tests
         }
 
         [Fact]
-        public void ShippedChordsAndProgressionsLoadIntoTheSettingsThatDetectionAndTheWizardUse()
+        public async System.Threading.Tasks.Task ShippedChordsAndProgressionsLoadIntoTheSettingsThatDetectionAndTheWizardUse()
         {
             Frequency.Init(440);
             var model = new AppModel();
@@ -190,7 +190,7 @@ namespace NekoChord.Tests
             Put(model.Editor.Score.Parts[0], 96, 96, 60, 10);
             model.VerificationSetting.CheckDissonance = true;
             MainWindow.Model = model;
-            Assert.Empty(DissonanceVerification.Execute(model, new System.Threading.CancellationTokenSource()).Result);
+            Assert.Empty(await DissonanceVerification.Execute(model, new System.Threading.CancellationTokenSource()));
         }
 
         [Fact]
