@@ -85,6 +85,12 @@ namespace NekoChord
                 return null;
             }
 
+            // Without any root, no chord is named.
+            if (root == int.MaxValue)
+            {
+                return new Chord() { Name = "---" };
+            }
+
             var cachedKeys = new List<int>() { root };
             cachedKeys.AddRange(keys);
             if (chache.ContainsKey(cachedKeys))

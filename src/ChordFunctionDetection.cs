@@ -59,6 +59,11 @@ namespace NekoChord
                 return null;
             }
 
+            if (root == int.MaxValue)
+            {
+                return ChordFunction.Non;
+            }
+
             // The root is shifted by transposeDeltaToC before lookup, so functions are read as if
             // the piece were in C.
             return RootToFunction(Pitch.ToRelativeKey(Pitch.ToKeyInOcturve4(root + transposeDeltaToC)));

@@ -187,8 +187,8 @@ namespace NekoChord
 
             var taskList = new List<Task<List<DissonanceError>>>();
             // The units are split into eight contiguous slices of length units each, one task per
-            // slice. The length is at least 1, so a list shorter than eight still gets processed.
-            int length = target.Count / 8;
+            // slice. The length is rounded up, so the slices cover every unit.
+            int length = (target.Count + 7) / 8;
             if (length == 0) length = 1;
 
             var start = 0;

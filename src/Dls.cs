@@ -192,6 +192,8 @@ namespace NekoChord
                 }
                 var t1 = Task.WhenAll(t1s);
                 while (!t1.IsCompleted) { }
+                // A step that failed fails the whole file, not just a half-built instrument.
+                t1.GetAwaiter().GetResult();
                 // 音がない楽器を取り除く
                 var insTs = new List<Instrument>();
                 foreach (var inst in dls.Instruments)
@@ -2420,7 +2422,7 @@ namespace NekoChord
             {
                 if (bitPerSample == 8)
                 {
-                    result.Add(samples[i]);
+                    result.Add((short)((samples[i] - 128) << 8));
                 }
                 else
                 {

@@ -70,8 +70,7 @@ namespace NekoChord
 
 					stream.WriteLine( "mml-track=" + mml );
 
-					// Load uses the whole value after '=' as a prefix for every part name, so the
-					// name text must not contain '='.
+					// Load uses the whole value after the first '=' as a prefix for every part name.
 					string name = Resources.Track;
 					if ( track.Melody != null ) name += "/" + track.Melody.Name;
 					if ( track.Chord1 != null ) name += "/" + track.Chord1.Name;
@@ -262,11 +261,11 @@ namespace NekoChord
 					IList<Part> parts;
 					IDictionary<int, int> distances;
 					parts = Mml.Parse( mml[1], out distances );
-					// Part types are not stored in the file. The first three loaded parts become
-					// Chord and a fourth becomes Chorus.
+					// Part types are not stored in the file. The first loaded part becomes Melody,
+					// the next two Chord and a fourth Chorus.
 					if ( parts.Count >= 1 )
 					{
-						parts[0].Type = PartType.Chord;
+						parts[0].Type = PartType.Melody;
 						parts[0].Color = PartColor.Generate();
 					}
 					if ( parts.Count >= 2 )
@@ -287,7 +286,7 @@ namespace NekoChord
 
 					// name=Track/メロディ/コード1/コード2
 					if ( index >= lines.Length ) throw new Exception( Resources.FileBroken );
-					string[] partNames = lines[index++].Split( '=' );
+					string[] partNames = lines[index++].Split( new[] { '=' }, 2 );
 					if ( partNames.Length != 2 ) throw new Exception( Resources.FileBroken );
 					string pn = partNames[1];
 					if ( parts.Count >= 1 ) parts[0].Name = pn + "/" + Resources.Melody;
@@ -359,7 +358,8 @@ namespace NekoChord
 						{
 							string markerLine = lines[index++];
 							if ( markerLine == "" ) continue;
-							string[] marker = markerLine.Split( '=' );
+							// Only the first '=' ends the tick, so the text may hold '='.
+							string[] marker = markerLine.Split( new[] { '=' }, 2 );
 							int tick;
 							if ( marker.Length != 2 || !int.TryParse( marker[0], out tick ) ) throw new Exception( Resources.FileBroken );
 							// When ticks are duplicated, the first marker wins.

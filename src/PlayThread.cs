@@ -90,7 +90,11 @@ namespace NekoChord
 								Thread.Sleep(2);
 							}
 
-
+							// A Stop that came while the wave was being prepared also stops the sound started after it.
+							if (stopRequired)
+							{
+								Sound.Stop();
+							}
 							IsPlaying = false;
 						}
 
@@ -108,13 +112,14 @@ namespace NekoChord
 
 
 		/// <summary>
-		/// All parts end up the same length, since tick count is read from the first part.
+		/// All parts end up the same length, since tick count is read from the first part. Rests up
+		/// to the cursor stay, so playback can start there.
 		/// </summary>
 		private static void RemoveTailRests(AppModel model)
 		{
 			foreach (var part in model.Editor.Score.Parts)
 			{
-				while (part.Notes.Any() && part.Notes.Last() == null)
+				while (part.Notes.Count > model.Editor.Cursor + 1 && part.Notes.Last() == null)
 				{
 					part.Notes.RemoveAt(part.Notes.Count - 1);
 				}
@@ -189,7 +194,8 @@ namespace NekoChord
 		}
 
 		/// <summary>
-		/// The flag is cleared after the loop exits so the next Play is not stopped at once.
+		/// The flag stays set, so a playback still being prepared stops as soon as it starts; Play
+		/// clears it before handing over the next model.
 		/// </summary>
 		public static async Task Stop()
 		{
@@ -199,7 +205,6 @@ namespace NekoChord
 			{
 				await Task.Delay(1);
 			}
-			stopRequired = false;
 		}
 
 		/// <summary>

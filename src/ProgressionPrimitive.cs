@@ -62,8 +62,8 @@ namespace NekoChord
 
         public override int GetHashCode()
         {
-            // Throws when Name or Description is null, although Equals accepts null values.
-            int result = Name.GetHashCode() ^ Description.GetHashCode();
+            // Null Name or Description hashes as 0, as Equals accepts null values.
+            int result = (Name?.GetHashCode() ?? 0) ^ (Description?.GetHashCode() ?? 0);
             foreach (var chord in this.Chords)
             {
                 result ^= chord.GetHashCode();

@@ -180,7 +180,7 @@ namespace NekoChord
             var sound = new double[source.Length];
             // Divides by the peak so the largest sample becomes ±1 before the volume factor is
             // applied.
-            var max = (short)Math.Max(Math.Abs(source.Max()), Math.Abs(source.Min()));
+            var max = Math.Max(Math.Abs((int)source.Max()), Math.Abs((int)source.Min()));
             for (int i = 0; i < source.Length; i++) sound[i] = (double)source[i] / max;
 
             // KeyOff付近を直線でデカイ
@@ -277,7 +277,7 @@ namespace NekoChord
             );
 
             // [-1,1]に正規化
-            var max = Math.Max(Math.Abs(sound.Max()), Math.Abs(sound.Min())) / 2.0;
+            var max = Math.Max(Math.Abs(sound.Max()), Math.Abs(sound.Min()));
             for (int i = 0; i < sound.Length; i++) sound[i] = sound[i] / max;
 
             // KeyOff付近を直線でデカイ
@@ -376,7 +376,7 @@ namespace NekoChord
             // 最大の長さをメモリ確保
             var source = new short[partTasks.Max(t => t.Result.Length)];
             // 全トラックの波形を足し合わせる処理を8分割してTaskを作成
-            int devidingSize = source.Length / 8;
+            int devidingSize = (source.Length + 7) / 8;
             if (devidingSize == 0) devidingSize = 1;
             var tasks = new List<Task>();
             int taskStart = 0;

@@ -216,7 +216,8 @@ namespace NekoChord
                         if (spectrums[j].Item1 >= keynote * (ratio + 1))
                         {
                             overtonePowers.Add(0.0);
-                            ratio++;
+                            if (ratio < maxOvertoneNumber) ratio++;
+                            else return overtonePowers;
                             break;
                         }
                         else
@@ -247,13 +248,13 @@ namespace NekoChord
         /// </summary>
         private static IList<short> GetActualWaveBody(short[] body)
         {
-            // The double keeps the division below from being integer division and avoids overflow
-            // of Math.Abs on short.MinValue.
-            double maxAbs = Math.Max(Math.Abs(body.Max()), Math.Abs(body.Min()));
+            // The double keeps the division below from being integer division, and the int casts
+            // keep Math.Abs from overflowing on short.MinValue.
+            double maxAbs = Math.Max(Math.Abs((int)body.Max()), Math.Abs((int)body.Min()));
             int from = -1;
-            for (int i = 0; i < body.Length; i++) if (Math.Abs(body[i]) / maxAbs > 0.02) { from = i; break; }
+            for (int i = 0; i < body.Length; i++) if (Math.Abs((int)body[i]) / maxAbs > 0.02) { from = i; break; }
             int to = -1;
-            for (int i = body.Length - 1; i >= 0; i--) if (Math.Abs(body[i]) / maxAbs > 0.02) { to = i; break; }
+            for (int i = body.Length - 1; i >= 0; i--) if (Math.Abs((int)body[i]) / maxAbs > 0.02) { to = i; break; }
             if (0 <= from && from < body.Length && 0 <= to && to < body.Length && from <= to) return body.Skip(from).Take(to - from + 1).ToList();
             else return new List<short>();
         }

@@ -48,7 +48,7 @@ namespace NekoChord
                     if (sr.ReadLine() == null) return current;
                     // Only as many ratios as the default lists hold are read; more lines are left
                     // unread.
-                    for (int i = 0; i < current.OvertoneRatios.Count; i++) if (!ReadValueAndSetRatio(sr, i, current.OvertoneRatios)) break;
+                    for (int i = 0; i < current.OvertoneRatios.Count; i++) if (!ReadValueAndSetRatio(sr, i, current.OvertoneRatios)) return current;
                     if (sr.ReadLine() == null) return current;
                     for (int i = 0; i < current.DecayRatios.Count; i++) if (!ReadValueAndSetRatio(sr, i, current.DecayRatios)) break;
                 }

@@ -91,6 +91,8 @@ namespace NekoChord
                         w.Header.BytePerSec = BitConverter.ToInt32(br.ReadBytes(4), 0);
                         w.Header.BlockSize = BitConverter.ToInt16(br.ReadBytes(2), 0);
                         w.Header.BitPerSample = BitConverter.ToInt16(br.ReadBytes(2), 0);
+                        // Extension bytes past the 16 read above are skipped.
+                        if (w.Header.FormatChunkSize > 16) br.ReadBytes(w.Header.FormatChunkSize - 16);
                         foundFmt = true;
                     }
                     else if (chunk.ToLower() == "data")
@@ -128,9 +130,9 @@ namespace NekoChord
                             var buf = br.ReadBytes(dataSize);
                             for (int i = 0; i < buf.Length && count < w.Body.Length; i += w.Header.Channel)
                             {
-                                // 8-bit samples are stored unsigned, so values stay in 0 to 255
-                                // rather than being centered or scaled.
-                                w.Body[count] = buf[i];
+                                // 8-bit samples are stored unsigned around 128, so they are centered
+                                // and scaled to 16 bits.
+                                w.Body[count] = (short)((buf[i] - 128) << 8);
                                 count++;
                             }
                         }
@@ -157,8 +159,8 @@ namespace NekoChord
         /// <summary>Writre to file</summary>
         public void WriteTo(Stream stream)
         {
-            // Each sample becomes two little-endian bytes, so the output is always 16-bit whatever
-            // header was read.
+            // Each sample becomes two little-endian bytes, so the output is always 16-bit mono
+            // whatever header was read, and the format chunk says so.
             var dataBuf = new byte[this.Body.Length * 2];
             for (var i = 0; i < this.Body.Length; i++)
             {
@@ -175,13 +177,13 @@ namespace NekoChord
             WriteUint(stream, 4, (uint)(dataBuf.Length + 36)); // File Size
             WriteString(stream, this.Header.WaveHeader); // "WAVE"
             WriteString(stream, this.Header.FormatChunk); // "fmt "
-            WriteUint(stream, 4, (uint)this.Header.FormatChunkSize); // FormatChunkSize
+            WriteUint(stream, 4, 16); // FormatChunkSize
             WriteUint(stream, 2, (uint)this.Header.FormatID); // Format ID
-            WriteUint(stream, 2, (uint)this.Header.Channel); // Channel
+            WriteUint(stream, 2, 1); // Channel
             WriteUint(stream, 4, (uint)this.Header.SamplingRate); // SamplingRate
-            WriteUint(stream, 4, (uint)this.Header.BytePerSec); // Byte Per Sec ( chanel1 bit16 = sampling rate * 2 )
-            WriteUint(stream, 2, (uint)this.Header.BlockSize); // Block Size
-            WriteUint(stream, 2, (uint)this.Header.BitPerSample); // Bit Per Sample
+            WriteUint(stream, 4, (uint)this.Header.SamplingRate * 2); // Byte Per Sec ( chanel1 bit16 = sampling rate * 2 )
+            WriteUint(stream, 2, 2); // Block Size
+            WriteUint(stream, 2, 16); // Bit Per Sample
             WriteString(stream, this.Header.DataChunk); // "data"
             // Written from the real buffer length instead of the stored header value.
             WriteUint(stream, 4, (uint)dataBuf.Length); // Data Chunk Size

@@ -83,6 +83,14 @@ namespace NekoChord.Tests
             Assert.Equal("---", ChordDetection.Execute(model, 0, new CancellationTokenSource()).Name);
 
             Assert.Null(ChordDetection.Execute(model, 0, Cancelled()));
+
+            // Without the fallback and with no Root-part note there is no root, hence no chord.
+            model = NewModel(Chord("Fifth", false, 1.5));
+            model.ChordProperty.UseLowestAsRoot = false;
+            Put(model, 0, 0, 96, 62);
+            Put(model, 1, 0, 96, 50);
+            Assert.Equal("---", ChordDetection.Execute(model, 0, new CancellationTokenSource()).Name);
+            Assert.Equal(ChordFunction.Non, ChordFunctionDetection.Execute(model, 0, 1, new CancellationTokenSource()));
         }
 
         [Fact]

@@ -82,21 +82,22 @@ namespace NekoChord.Tests
             Put(score.Parts[2], 0, 384, 48, 10);
             score.Tempos[384] = 90;
             score.Beats[768] = new Beat { Numerator = Numerator._3, Denominator = Denominator._4 };
-            score.Comments[0] = "intro";
+            score.Comments[0] = "intro: a=b";
+            score.Parts[1].Name = "Pad=1";
             var file = Path.Combine(TempDir(), "song.mmi");
 
             new MmiFile { Score = score }.Save(file);
             var loaded = MmiFile.Load(file).Score;
 
             Assert.Equal(new[] { "60/10x96 rx288", "64/9x192 rx192", "48/10x384" }, loaded.Parts.Select(Runs));
-            Assert.Equal(new[] { "Track/Melody/New part/Root/Melody", "Track/Melody/New part/Root/Chord 1", "Track/Melody/New part/Root/Chord 2" },
+            Assert.Equal(new[] { "Track/Melody/Pad=1/Root/Melody", "Track/Melody/Pad=1/Root/Chord 1", "Track/Melody/Pad=1/Root/Chord 2" },
                 loaded.Parts.Select(p => p.Name));
-            Assert.All(loaded.Parts, p => Assert.Equal(PartType.Chord, p.Type));
+            Assert.Equal(new[] { PartType.Melody, PartType.Chord, PartType.Chord }, loaded.Parts.Select(p => p.Type));
             Assert.All(loaded.Parts, p => Assert.Equal("Piano", p.Instrument));
             Assert.Equal(new Dictionary<int, int> { [0] = 120, [384] = 90 }, loaded.Tempos);
             Assert.Equal(new[] { "0:4/4", "768:3/4" },
                 loaded.Beats.Select(b => b.Key + ":" + (int)b.Value.Numerator + "/" + (int)b.Value.Denominator));
-            Assert.Equal(new Dictionary<int, string> { [0] = "intro" }, loaded.Comments);
+            Assert.Equal(new Dictionary<int, string> { [0] = "intro: a=b" }, loaded.Comments);
         }
 
         [Fact]
@@ -175,6 +176,8 @@ namespace NekoChord.Tests
             model.ProgressionSetting.All = ProgressionSettingFile.LoadFrom(AppContext.BaseDirectory, out error).Progressions;
             Assert.Null(error);
             Assert.Contains("Pop", model.ProgressionSetting.All.Select(p => p.Name));
+            // A progression fresh from the constructor has no name yet and still hashes.
+            Assert.Contains(new ProgressionPrimitive(), new HashSet<ProgressionPrimitive> { new ProgressionPrimitive() });
 
             // A-C-E over the root A is the shipped minor triad.
             Put(model.Editor.Score.Parts[2], 0, 96, 45, 10);

@@ -34,26 +34,37 @@ namespace NekoChord.Tests
                 List("lrgn", List("rgn ", Chunk("rgnh", U16(lowKey, highKey, 0, 127, 0, 0, 0)), Chunk("wlnk", U16(0, 0), U32(1, wave)))));
 
         private static byte[] WaveList(string name, short[] samples, int loopStart, int loopLength) =>
+            WaveList(name, 16, samples.SelectMany(BitConverter.GetBytes).ToArray(), loopStart, loopLength);
+
+        private static byte[] WaveList(string name, int bits, byte[] data, int loopStart, int loopLength) =>
             List("wave", Info(name),
-                Chunk("fmt ", U16(1, 1), U32(44100, 88200), U16(2, 16, 0)),
+                Chunk("fmt ", U16(1, 1), U32(44100, 44100 * bits / 8), U16(bits / 8, bits, 0)),
                 Chunk("wsmp", U32(20), U16(60, 0), U32(0, 0, 1), U32(16, 0, loopStart, loopLength)),
-                Chunk("data", samples.SelectMany(BitConverter.GetBytes).ToArray()));
+                Chunk("data", data));
+
+        private static string DlsFile(int count, byte[] instruments, byte[] waves)
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dls");
+            File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("DLS "),
+                Chunk("colh", U32(count)), List("lins", instruments), List("wvpl", waves)));
+            return file;
+        }
 
         [Fact]
         public void DlsInstrumentIsResampledAndRetunedOntoEveryKey()
         {
             Frequency.Init(440);
             var samples = Enumerable.Repeat((short)1000, 64).ToArray();
-            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".dls");
-            File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("DLS "),
-                Chunk("colh", U32(2)),
-                // DLS keys 48..72 are the program's keys 36..60; "Mystery" names no known pitch.
-                List("lins", Instrument("Piano", 48, 72, 0), Instrument("Strings", 0, 127, 1)),
-                List("wvpl", WaveList("Piano_4C_Renew", samples, 16, 32), WaveList("Mystery", samples, 0, 0))));
+            // DLS keys 48..72 are the program's keys 36..60; "Mystery" names no known pitch.
+            var file = DlsFile(3, Cat(Instrument("Piano", 48, 72, 0), Instrument("Strings", 0, 127, 1), Instrument("Organ", 48, 72, 2)),
+                Cat(WaveList("Piano_4C_Renew", samples, 16, 32), WaveList("Mystery", samples, 0, 0),
+                    // 8-bit samples are unsigned: 132 is 4 steps above the centre, 1024 in 16 bits.
+                    WaveList("Piano_4C_Renew", 8, Enumerable.Repeat((byte)132, 64).ToArray(), 16, 32)));
 
             var instruments = Dls.Parse(file).Instruments;
 
-            var piano = Assert.Single(instruments);
+            Assert.Equal(1024 * 0.8 * 0.8, instruments[1].Keys[48].Data[0], 1.0);
+            var piano = instruments[0];
             Assert.Equal("Piano", piano.Name);
             Assert.All(piano.Keys, Assert.NotNull);
             // Key 48 is the sample's own pitch: halved from 44100 Hz to 22050 Hz, loop points
@@ -65,6 +76,10 @@ namespace NekoChord.Tests
             // An octave lower the same sample is stretched to twice the length.
             Assert.InRange(piano.Keys[36].Data.Length, 63, 64);
             Assert.InRange(piano.Keys[36].LoopStartIndex, 15, 16);
+
+            // A sample whose name cannot be read fails the file, not just its instrument.
+            file = DlsFile(1, Instrument("Piano", 48, 72, 0), WaveList("Piano_4C_Renew_2", samples, 16, 32));
+            Assert.Equal("Unknown DLS format", Assert.Throws<Exception>(() => Dls.Parse(file)).Message);
         }
 
         [Fact]
@@ -90,22 +105,36 @@ namespace NekoChord.Tests
             var decays = ToneAnalysis.ExecuteForDecays(read, 2);
             Assert.Equal(1, decays[0]);
             Assert.InRange(decays[1], 0.49, 0.52);
+            // A recording clipped down to short.MinValue is still measured.
+            var clipped = new Wave { Body = read.Body.Select(x => (short)Math.Clamp(x * 8, short.MinValue, short.MaxValue)).ToArray() };
+            Assert.Equal(1, ToneAnalysis.ExecuteForDecays(clipped, 2)[0]);
         }
 
         [Fact]
         public void WaveReadingKeepsTheFirstChannelAndAnalysisFallsBackOnSilence()
         {
-            // Stereo 16-bit with an unknown chunk before fmt and a data size past the end of file.
+            // Stereo 16-bit with an unknown chunk before an 18-byte fmt and a data size past the
+            // end of file.
             var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".wav");
             File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("WAVE"),
                 Chunk("LIST", Encoding.ASCII.GetBytes("info")),
-                Chunk("fmt ", U16(1, 2), U32(8000, 32000), U16(4, 16)),
+                Chunk("fmt ", U16(1, 2), U32(8000, 32000), U16(4, 16, 0)),
                 Encoding.ASCII.GetBytes("data"), U32(100), U16(1, 0xFFFF, 2, 0xFFFE, 3, 0xFFFD)));
 
             var read = Wave.ReadFrom(file);
 
             Assert.Equal(new short[] { 1, 2, 3 }, read.Body);
             Assert.Equal(2, read.Header.Channel);
+            // Written back, it is the mono 16-bit wave it was read as.
+            using (var stream = File.Create(file)) read.WriteTo(stream);
+            read = Wave.ReadFrom(file);
+            Assert.Equal((1, 16, 8000), (read.Header.Channel, read.Header.BitPerSample, read.Header.SamplingRate));
+            Assert.Equal(new short[] { 1, 2, 3 }, read.Body);
+
+            // 8-bit samples are unsigned around 128.
+            File.WriteAllBytes(file, Cat(Encoding.ASCII.GetBytes("RIFF"), U32(0), Encoding.ASCII.GetBytes("WAVE"),
+                Chunk("fmt ", U16(1, 1), U32(8000, 8000), U16(1, 8)), Chunk("data", new byte[] { 128, 255, 0 })));
+            Assert.Equal(new short[] { 0, 32512, -32768 }, Wave.ReadFrom(file).Body);
 
             var silence = new Wave { Body = new short[1000] };
             Assert.Equal(new double[] { 1, 0, 0 }, ToneAnalysis.ExecuteForOvertones(silence, 3));

@@ -88,6 +88,15 @@ namespace NekoChord.Tests
             Put(model, 1, 0, 96, 52);
             Put(model, 2, 0, 96, 48);
             Assert.Equal(new[] { "1:0-0:0 A# is not stacked on E." }, await Verify(model));
+
+            // Each sounding tick is a unit: twelve units over eight tasks, and the semitone in the
+            // eleventh is still checked.
+            model = NewModel();
+            model.VerificationSetting.CheckDissonance = true;
+            Put(model, 0, 0, 10, 60);
+            Put(model, 0, 10, 1, 49);
+            Put(model, 2, 10, 1, 48);
+            Assert.Equal(new[] { "0:10-2:10 C# and C is not consonant." }, await Verify(model));
         }
 
         [Fact]
