@@ -52,6 +52,12 @@ namespace NekoChord
 
 		private async void OKClicked(object sender, RoutedEventArgs e)
 		{
+			// With no other part or no interval to choose, OK closes like Cancel.
+			if (combo.SelectedItem == null || list.SelectedItem == null)
+			{
+				Close();
+				return;
+			}
 			var ratio1st = (list.SelectedItem as ListItem).Setting.Ratios[0];
 			var ratio2nd = 2.0;
 			var bestScore = double.MaxValue;

@@ -439,10 +439,10 @@ namespace NekoChord
                 var songLength = (int)new Beat() { Numerator = Numerator._4, Denominator = Denominator._4 }.ToBarSizeInTick();
                 var secondOfBar = tickSecond * songLength; //小節ごとの周期
                 var totalPlaySecond = sequence.Count * secondOfBar; //なる時間
-                // The clock starts before the sound source is prepared, so time spent preparing
-                // counts against the bar clock.
-                var startedTime = DateTime.Now;
                 await Play(sequence, tempo);
+                // The clock starts once the sound has started, so time spent preparing the sound
+                // source does not count against the bar clock.
+                var startedTime = DateTime.Now;
                 // The loop also ends within about 100 ms once StopClicked clears playing.
                 while (startedTime.AddSeconds(totalPlaySecond) >= DateTime.Now && playing) //曲の長さになるまではTask.Delayし続ける
                 {
@@ -508,6 +508,7 @@ namespace NekoChord
             }
             catch (Exception ex)
             {
+                playing = false;
                 MainWindow.ShowExceptionDialog(ex, Instance);
             }
         }
@@ -599,9 +600,8 @@ namespace NekoChord
         {
             try
             {
-                // The chord count is compared with MaxLength because one chord makes one bar. The
-                // loop stops at the first part that differs, so sum covers only the parts checked
-                // up to that point.
+                // The chord count is compared with MaxLength because one chord makes one bar. Every
+                // part is counted, so sum covers them all.
                 int sum = 0;
                 bool Length_differ = false;
                 foreach (var part in Model.Parts)
@@ -615,7 +615,6 @@ namespace NekoChord
                     if (sub_sum != part.MaxLength)
                     {
                         Length_differ = true;
-                        break;
                     }
                 }
                 // Nothing is generated when no chords were counted.

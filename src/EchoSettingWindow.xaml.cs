@@ -70,6 +70,12 @@ namespace NekoChord
 
         private void OKClicked(object sender, RoutedEventArgs e)
         {
+            // With no part other than the source, OK closes like Cancel.
+            if (comboPart.SelectedItem == null)
+            {
+                Close();
+                return;
+            }
             SelectedPart = (int)(comboPart.SelectedItem as StackPanel).Tag;
             Delay = (NoteType)(comboDelay.SelectedItem as ComboBoxItem).Tag;
             Close();

@@ -98,9 +98,9 @@ namespace NekoChord
                     {
                         var ev = new CommentChangingEventArgs();
                         Changing(this, ev);
-                        // A cancelled Changing event closes the menu before either item can be
-                        // chosen.
-                        if (ev.Cancel) this.ContextMenu.IsOpen = false;
+                        // A cancelled Changing event keeps the menu from opening, so neither item
+                        // can be chosen.
+                        if (ev.Cancel) e.Handled = true;
                     }
                 }
                 catch (Exception ex) { MainWindow.ShowExceptionDialog(ex, MainWindow.Instance); }

@@ -130,9 +130,9 @@ namespace NekoChord
                     {
                         var ev = new TempoChangingEventArgs();
                         Changing(this, ev);
-                        // A cancelled Changing event closes the menu, so none of its items can be
-                        // chosen.
-                        if (ev.Cancel) this.ContextMenu.IsOpen = false;
+                        // A cancelled Changing event keeps the menu from opening, so none of its
+                        // items can be chosen.
+                        if (ev.Cancel) e.Handled = true;
                     }
                 }
                 catch (Exception ex) { MainWindow.ShowExceptionDialog(ex, MainWindow.Instance); }

@@ -42,7 +42,7 @@ namespace NekoChord
 			{
 				var dialog = new System.Windows.Forms.ColorDialog()
 				{
-					Color = System.Drawing.Color.FromArgb( (int)initialColor.R, (int)initialColor.G, (int)initialColor.B ),
+					Color = System.Drawing.Color.FromArgb( (int)this.PartColor.R, (int)this.PartColor.G, (int)this.PartColor.B ),
 				};
 				if ( dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK )
 				{

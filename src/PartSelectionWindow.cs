@@ -63,6 +63,12 @@ namespace NekoChord
 
 		private void OKClicked(object sender, RoutedEventArgs e)
 		{
+			// With every part excluded, OK closes like Cancel.
+			if (combo.SelectedItem == null)
+			{
+				Close();
+				return;
+			}
 			SelectedPart = (int)(combo.SelectedItem as StackPanel).Tag;
 
 			Close();

@@ -349,8 +349,8 @@ namespace NekoChord
         {
             try
             {
-                // Listeners can cancel the edit through the event arguments, and then the menu is
-                // left unchanged.
+                // Listeners can cancel the edit through the event arguments, and then the menu does
+                // not open.
                 var eventArgs = new EditorEventArgs();
                 if (this.EditStarted != null)
                 {
@@ -358,6 +358,7 @@ namespace NekoChord
                 }
                 if (eventArgs.Cancel)
                 {
+                    e.Handled = true;
                     return;
                 }
 
@@ -948,7 +949,8 @@ namespace NekoChord
             }
             catch (ExternalException)
             {
-                // クリップボードへの書き込みに失敗した時の例外は、特に何もしない。
+                // A failed clipboard write is reported, so a cut keeps its notes.
+                return Properties.Resources.ClipboardOpenError;
             }
             return null;
         }

@@ -575,12 +575,13 @@ namespace NekoChord
 					}
 				}
 				
-				// last is the final tick that holds a selected note. If none is found, it stays at
-				// the end of the part.
+				// last is the final tick that holds a selected note in either part, since the last
+				// note may have moved. If none is found, it stays at the end of the part.
 				int last = sourcePart.Notes.Count - 1;
 				for(int i=sourcePart.Notes.Count - 1; i >= 0; i--)
 				{
-					if(sourcePart.Notes[i] != null && sourcePart.Notes[i].Selected)
+					if(sourcePart.Notes[i] != null && sourcePart.Notes[i].Selected
+					|| targetPart.Notes[i] != null && targetPart.Notes[i].Selected)
 					{
 						last = i;
 						break;

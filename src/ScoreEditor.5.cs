@@ -475,15 +475,15 @@ namespace NekoChord
                 // removes nothing.
                 int start = tempos.FindIndex(s => s >= i * 0.4);
                 tempos.RemoveRange(0, start + 1);
-                // indexDeduct accumulates the ticks trimmed so far, so the X position below
-                // combines the relative start with that running offset, then scales it by
-                // PixsInTick and shifts it 5 pixels left.
+                // indexDeduct accumulates the ticks trimmed so far, so minus one it is the tick
+                // found, which is scaled by PixsInTick and shifted 5 pixels left.
                 indexDeduct += start + 1;
-                actualBeats.Add((start + indexDeduct) * PixsInTick - 5);
+                actualBeats.Add((indexDeduct - 1) * PixsInTick - 5);
             }
 
             // 足りないオブジェクトを生成します
-            while (canvasLoudness.Children.Count < MainWindow.Model.Editor.Loudness.Count)
+            // One line joins each point to the next.
+            while (canvasLoudness.Children.Count < MainWindow.Model.Editor.Loudness.Count - 1)
             {
                 canvasLoudness.Children.Add(
                     new Line
@@ -494,7 +494,7 @@ namespace NekoChord
             }
 
             // 余分なオブジェクトを削除します
-            while (canvasLoudness.Children.Count > MainWindow.Model.Editor.Loudness.Count)
+            while (canvasLoudness.Children.Count > MainWindow.Model.Editor.Loudness.Count - 1)
             {
                 canvasLoudness.Children.RemoveAt(canvasLoudness.Children.Count - 1);
             }

@@ -260,7 +260,8 @@ namespace NekoChord {
 			// normal scrolling. Focus is saved only on the first wheel tick of the gesture, so it
 			// can be restored on release.
 			scrollEditor.PreviewMouseWheel += (s, e) => {
-				if (systemKeyIsDown) {
+				// Alt must still be held: a release outside the window leaves the flag set.
+				if (systemKeyIsDown && Keyboard.Modifiers.HasFlag(ModifierKeys.Alt)) {
 					if (!hasScrolledWithSystemKeyDown) {
 						lastFocusedControl = Keyboard.FocusedElement;
 					}
