@@ -90,7 +90,8 @@ namespace NekoChord
 								Thread.Sleep(2);
 							}
 
-							// A Stop that came while the wave was being prepared also stops the sound started after it.
+							// A Stop that came while the wave was being prepared also stops the sound
+							// started after it.
 							if (stopRequired)
 							{
 								Sound.Stop();
