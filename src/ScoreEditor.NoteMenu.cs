@@ -14,7 +14,7 @@ namespace NekoChord
 {
 	internal partial class ScoreEditor : Grid
 	{
-		#region Edit north menu features
+		#region Note menu features
 
 		void RemoveNotesClicked(object sender, RoutedEventArgs e)
 		{
