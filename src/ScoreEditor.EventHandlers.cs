@@ -32,14 +32,14 @@ namespace NekoChord
 			{
 				if (child is Grid g)
 				{
-					foreach (var child2 in g.Children)
+					foreach (var partControl in g.Children)
 					{
-						if (child2 is RadioButton rb)
+						if (partControl is RadioButton rb)
 						{
 							rb.Checked += ActivePartChanged;
 						}
 
-						if (child2 is TextBox t)
+						if (partControl is TextBox t)
 						{
 							t.TextChanged += PartNameChanged;
 							t.GotFocus += PartNameGotFocus;
@@ -49,27 +49,27 @@ namespace NekoChord
 
 						// The part row holds two ComboBoxes, and only their Name tells them apart.
 						// Renaming either one in the markup silently drops its handler.
-						if (child2 is ComboBox c && c.Name == "type")
+						if (partControl is ComboBox typeBox && typeBox.Name == "type")
 						{
-							c.SelectionChanged += PartTypeChanged;
+							typeBox.SelectionChanged += PartTypeChanged;
 						}
 
-						if (child2 is Button b)
+						if (partControl is Button b)
 						{
 							b.Click += ColorChangeClicked;
 						}
 
 						// RadioButton derives from ToggleButton, so it is excluded here; otherwise
 						// the part selector buttons would also fire MuteChanged.
-						if (child2 is ToggleButton tb && !(tb is RadioButton))
+						if (partControl is ToggleButton tb && !(tb is RadioButton))
 						{
 							tb.Checked += MuteChanged;
 							tb.Unchecked += MuteChanged;
 						}
 
-						if (child2 is ComboBox c2 && c2.Name == "instrument")
+						if (partControl is ComboBox instrumentBox && instrumentBox.Name == "instrument")
 						{
-							c2.SelectionChanged += InstrumentChanged;
+							instrumentBox.SelectionChanged += InstrumentChanged;
 						}
 					}
 				}
@@ -192,14 +192,14 @@ namespace NekoChord
 			{
 				if (child is Grid g)
 				{
-					foreach (var child2 in g.Children)
+					foreach (var partControl in g.Children)
 					{
-						if (child2 is RadioButton rb)
+						if (partControl is RadioButton rb)
 						{
 							rb.Checked -= ActivePartChanged;
 						}
 
-						if (child2 is TextBox t)
+						if (partControl is TextBox t)
 						{
 							t.TextChanged -= PartNameChanged;
 							t.GotFocus -= PartNameGotFocus;
@@ -207,25 +207,25 @@ namespace NekoChord
 							t.PreviewKeyDown -= PartNameKeyDowned;
 						}
 
-						if (child2 is ComboBox c && c.Name == "type")
+						if (partControl is ComboBox typeBox && typeBox.Name == "type")
 						{
-							c.SelectionChanged -= PartTypeChanged;
+							typeBox.SelectionChanged -= PartTypeChanged;
 						}
 
-						if (child2 is Button b)
+						if (partControl is Button b)
 						{
 							b.Click -= ColorChangeClicked;
 						}
 
-						if (child2 is ToggleButton tb && !(tb is RadioButton))
+						if (partControl is ToggleButton tb && !(tb is RadioButton))
 						{
 							tb.Checked -= MuteChanged;
 							tb.Unchecked -= MuteChanged;
 						}
 
-						if (child2 is ComboBox c2 && c2.Name == "instrument")
+						if (partControl is ComboBox instrumentBox && instrumentBox.Name == "instrument")
 						{
-							c2.SelectionChanged -= InstrumentChanged;
+							instrumentBox.SelectionChanged -= InstrumentChanged;
 						}
 					}
 				}
@@ -814,12 +814,12 @@ namespace NekoChord
 		{
 			try
 			{
-				var b = (TextBlock)sender;
-				var menu = b.ContextMenu;
+				var header = (TextBlock)sender;
+				var menu = header.ContextMenu;
 				// The header text starts with a 1-based bar number, which becomes a 0-based index
 				// in the item name. For example, "12" gives "bar_11". Text that does not start
 				// with a digit makes int.Parse throw.
-				string v = "bar_" + (int.Parse(Regex.Match(b.Text, "^[0-9]+").Value) - 1).ToString();
+				string itemName = "bar_" + (int.Parse(Regex.Match(header.Text, "^[0-9]+").Value) - 1).ToString();
 
 				// The menu is rebuilt on every opening, so clearing it first stops items from
 				// piling up.
@@ -829,7 +829,7 @@ namespace NekoChord
 				var itemChange = new MenuItem
 				{
 					Header = Properties.Resources.BeatChange,
-					Name = v
+					Name = itemName
 				};
 				itemChange.Click += BeatChangeClicked;
 				menu.Items.Add(itemChange);
@@ -838,7 +838,7 @@ namespace NekoChord
 				var itemRemove = new MenuItem
 				{
 					Header = Properties.Resources.BeatRemove,
-					Name = v
+					Name = itemName
 				};
 				itemRemove.Click += BeatRemoveClicked;
 				menu.Items.Add(itemRemove);
@@ -869,8 +869,8 @@ namespace NekoChord
 				{
 					// This takes the 0-based bar index from the "bar_N" item name written when the
 					// menu opened.
-					var v = ((MenuItem)sender).Name.Split('_');
-					int tick = ModelUtil.BarIndexToTick(int.Parse(v[1]), MainWindow.Model);
+					var nameParts = ((MenuItem)sender).Name.Split('_');
+					int tick = ModelUtil.BarIndexToTick(int.Parse(nameParts[1]), MainWindow.Model);
 
 					// Beats are keyed by start tick. An existing entry at this bar is replaced;
 					// otherwise a new one is added.
@@ -951,8 +951,8 @@ namespace NekoChord
 					return;
 				}
 
-				var v = ((MenuItem)sender).Name.Split('_');
-				int tick = ModelUtil.BarIndexToTick(int.Parse(v[1]), MainWindow.Model);
+				var nameParts = ((MenuItem)sender).Name.Split('_');
+				int tick = ModelUtil.BarIndexToTick(int.Parse(nameParts[1]), MainWindow.Model);
 
 				// The beat at tick 0 is never removed, because the score needs a starting time
 				// signature. Removing it instead asks for a replacement, and the method leaves the

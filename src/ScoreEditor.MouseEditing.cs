@@ -275,11 +275,11 @@ namespace NekoChord
         {
             foreach (var child in canvasEditor.Children)
             {
-                var note = child as TextBlock;
+                var volumeText = child as TextBlock;
 
-                if (note != null && note.Name == "volume")
+                if (volumeText != null && volumeText.Name == "volume")
                 {
-                    note.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
+                    volumeText.Visibility = visible ? Visibility.Visible : Visibility.Hidden;
                 }
             }
         }
@@ -302,8 +302,8 @@ namespace NekoChord
                 ResetNoteBoundsY();
                 SetVolumeVisivility(true);
 
-                movingNote.MinBoundX = movingNoteBounds.Item1;
-                movingNote.MaxBoundX = movingNoteBounds.Item2;
+                movingNote.MinBoundX = movingNoteBounds.leftBound;
+                movingNote.MaxBoundX = movingNoteBounds.rightBound;
 
                 if (!Keyboard.IsKeyDown(Key.LeftShift) &&
                     !Keyboard.IsKeyDown(Key.RightShift) &&
@@ -338,26 +338,26 @@ namespace NekoChord
                     // forwards for one after it.
                     var previousPosition = -1;
 
-                    for (var location = ModelUtil.GetNoteStartPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], e.Location.Tick) - 1; location >= 0; location--)
+                    for (var tick = ModelUtil.GetNoteStartPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], e.Location.Tick) - 1; tick >= 0; tick--)
                     {
-                        var note = MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes[location];
+                        var note = MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes[tick];
 
                         if (note != null && note.Selected)
                         {
-                            previousPosition = ModelUtil.GetNoteStartPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], location);
+                            previousPosition = ModelUtil.GetNoteStartPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], tick);
                             break;
                         }
                     }
 
                     var nextPosition = -1;
 
-                    for (var location = ModelUtil.GetNoteEndPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], e.Location.Tick) + 1; location < MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes.Count; location++)
+                    for (var tick = ModelUtil.GetNoteEndPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], e.Location.Tick) + 1; tick < MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes.Count; tick++)
                     {
-                        var note = MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes[location];
+                        var note = MainWindow.Model.Editor.Score.Parts[e.Location.Part].Notes[tick];
 
                         if (note != null && note.Selected)
                         {
-                            nextPosition = ModelUtil.GetNoteEndPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], location);
+                            nextPosition = ModelUtil.GetNoteEndPosition(MainWindow.Model.Editor.Score.Parts[e.Location.Part], tick);
                             break;
                         }
                     }
@@ -543,11 +543,11 @@ namespace NekoChord
 
                 if (movable)
                 {
-                    for (int key = 0; key < MainWindow.Model.Keyboard.EditingKeys.Count; key++)
+                    for (int i = 0; i < MainWindow.Model.Keyboard.EditingKeys.Count; i++)
                     {
                         // The highlighted keys follow the pitch shift only when the group can
                         // actually move.
-                        MainWindow.Model.Keyboard.EditingKeys[key] += e.KeysDelta;
+                        MainWindow.Model.Keyboard.EditingKeys[i] += e.KeysDelta;
                     }
                 }
 
@@ -589,8 +589,8 @@ namespace NekoChord
                     // every horizontal pixel.
                     if (e.KeysDelta != 0)
                     {
-                        var note = MainWindow.Model.Editor.Score.Parts[e.Location.Part];
-                        await Sound.PlaySimpleNote(note.Notes[e.Location.Tick].Key + movingKeysDelta, note.Notes[e.Location.Tick].Volume, NoteType.Whole, note.Instrument);
+                        var draggedPart = MainWindow.Model.Editor.Score.Parts[e.Location.Part];
+                        await Sound.PlaySimpleNote(draggedPart.Notes[e.Location.Tick].Key + movingKeysDelta, draggedPart.Notes[e.Location.Tick].Volume, NoteType.Whole, draggedPart.Instrument);
                     }
                 }
             }
@@ -634,8 +634,8 @@ namespace NekoChord
                     }
                 }
 
-                movingNote.MinBoundX = movingNoteBounds.Item1;
-                movingNote.MaxBoundX = movingNoteBounds.Item2;
+                movingNote.MinBoundX = movingNoteBounds.leftBound;
+                movingNote.MaxBoundX = movingNoteBounds.rightBound;
 
                 for (int part = 0; part < MainWindow.Model.Editor.Score.Parts.Count; part++)
                 {
@@ -915,10 +915,10 @@ namespace NekoChord
 
                 // The y position snaps to the nearest 9-pixel key row, rounding halves away from
                 // zero.
-                var y = 9 * Math.Round(point.Y / 9, MidpointRounding.AwayFromZero);
+                var y = NoteHeight * Math.Round(point.Y / NoteHeight, MidpointRounding.AwayFromZero);
                 // Row 0 is the highest key. With y = 0 the key is 107, and with y = 963 (row 107)
                 // the key is 0. Positions beyond either end are clamped to 0..107.
-                var key = (int)(108 - y / 9 - 1);
+                var key = (int)(108 - y / NoteHeight - 1);
 
                 if (key < 0)
                 {
@@ -953,7 +953,7 @@ namespace NekoChord
                 {
                     Fill = GradationBrush.From(GlobalConst.SelectionColor),
                     Width = width,
-                    Height = 9,
+                    Height = NoteHeight,
                     RadiusX = 3,
                     RadiusY = double.MaxValue,
                     Name = "insert"
@@ -984,8 +984,8 @@ namespace NekoChord
 
                 var point = e.GetPosition(canvasEditor);
 
-                var y = 9 * Math.Round(point.Y / 9, MidpointRounding.AwayFromZero);
-                var key = (int)(108 - y / 9 - 1);
+                var y = NoteHeight * Math.Round(point.Y / NoteHeight, MidpointRounding.AwayFromZero);
+                var key = (int)(108 - y / NoteHeight - 1);
 
                 if (key < 0)
                 {

@@ -67,11 +67,11 @@ namespace NekoChord
                 var destPoint = e.GetPosition(this.canvasEditor);
                 // Snap the pointer to the nearest 9-pixel row, rounding halves away from zero. For
                 // example Y=40 gives 40/9 ≈ 4.44, which rounds to row 4, so y=36.
-                var y = 9 * Math.Round(destPoint.Y / 9, MidpointRounding.AwayFromZero);
+                var y = NoteHeight * Math.Round(destPoint.Y / NoteHeight, MidpointRounding.AwayFromZero);
                 // Rows count downward from the top tone, so row 4 gives 108 - 4 - 1 = 103. Any
                 // pointer at or above the first row edge can give 107 or more, and one below the
                 // grid can go negative; the two checks below clamp the tone to 0..107.
-                var destTone = (int)(108 - y / 9 - 1);
+                var destTone = (int)(108 - y / NoteHeight - 1);
 
                 if (destTone < 0)
                 {
@@ -166,11 +166,11 @@ namespace NekoChord
                 // earlier drag is removed here.
                 foreach (var child in this.canvasEditor.Children)
                 {
-                    var child2 = child as Rectangle;
-                    if (child2 != null &&
-                        child2.Name == "selection")
+                    var childRect = child as Rectangle;
+                    if (childRect != null &&
+                        childRect.Name == "selection")
                     {
-                        rect = child2;
+                        rect = childRect;
                         break;
                     }
                 }
@@ -217,11 +217,11 @@ namespace NekoChord
                 // the new one is added.
                 foreach (var child in this.canvasEditor.Children)
                 {
-                    var child2 = child as Rectangle;
-                    if (child2 != null &&
-                        child2.Name == "selection")
+                    var childRect = child as Rectangle;
+                    if (childRect != null &&
+                        childRect.Name == "selection")
                     {
-                        rect = child2;
+                        rect = childRect;
                         break;
                     }
                 }
@@ -317,11 +317,11 @@ namespace NekoChord
                 Rectangle rect = null;
                 foreach (var child in this.canvasEditor.Children)
                 {
-                    var child2 = child as Rectangle;
-                    if (child2 != null &&
-                        child2.Name == "selection")
+                    var childRect = child as Rectangle;
+                    if (childRect != null &&
+                        childRect.Name == "selection")
                     {
-                        rect = child2;
+                        rect = childRect;
                         break;
                     }
                 }
@@ -1124,7 +1124,7 @@ namespace NekoChord
 
                         // 貼り付け先のトラックが空ノートから始まるとき、それらの空ノートを一緒に削ってしまわないように、
                         // 貼り付け先トラックの先頭から共通して始まる空ノートの長さを数える
-                        int prevSpaces = int.MaxValue;
+                        int commonLeadingSpaces = int.MaxValue;
                         foreach (var part in parts)
                         {
                             int spaces = 0;
@@ -1134,14 +1134,14 @@ namespace NekoChord
                                 spaces++;
                             }
 
-                            prevSpaces = Math.Min(spaces, prevSpaces);
+                            commonLeadingSpaces = Math.Min(spaces, commonLeadingSpaces);
                         }
 
                         // トラックにノートを挿入する
                         for (int p = 0; p < parts.Count; p++)
                         {
                             var notes = parts[p].Notes;
-                            for (var i = 0; i < prevSpaces; i++)
+                            for (var i = 0; i < commonLeadingSpaces; i++)
                             {
                                 notes.RemoveAt(0);
                             }

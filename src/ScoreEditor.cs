@@ -106,11 +106,11 @@ namespace NekoChord {
 		/// offset becomes 4900.
 		/// </summary>
 		public void ScrollToCursor() {
-			double an = Canvas.GetLeft(cursorGrip) + cursorGrip.Width / 2;
-			if (scrollEditor.HorizontalOffset < an
-					&& an < scrollEditor.HorizontalOffset + scrollEditor.ViewportWidth) return;
+			double cursorX = Canvas.GetLeft(cursorGrip) + cursorGrip.Width / 2;
+			if (scrollEditor.HorizontalOffset < cursorX
+					&& cursorX < scrollEditor.HorizontalOffset + scrollEditor.ViewportWidth) return;
 			scrollEditor.ScrollToHorizontalOffset(
-				an - scrollEditor.ViewportWidth * 0.1);
+				cursorX - scrollEditor.ViewportWidth * 0.1);
 		}
 
 		/// <summary>
