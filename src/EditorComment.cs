@@ -43,12 +43,12 @@ namespace NekoChord
             // arrow.
             contentText = new TextBlock { Text = "", FontSize = 9, HorizontalAlignment = HorizontalAlignment.Left, TextAlignment = TextAlignment.Center };
             Canvas.SetTop(contentText, 0);
-            Canvas.SetLeft(contentText, 8);
+            Canvas.SetLeft(contentText, ArrowWidth);
             this.Children.Add(contentText);
 
             // This is the same 8 by 10 downward arrow as the tempo marker, with a different fill
             // so the two kinds of marker can be told apart.
-            contentPolygon = new Polygon { Stroke = System.Windows.Media.Brushes.Gray, Points = { new System.Windows.Point(0, 0), new System.Windows.Point(8, 0), new System.Windows.Point(4, 10) }, Fill = System.Windows.Media.Brushes.DarkBlue };
+            contentPolygon = new Polygon { Stroke = System.Windows.Media.Brushes.Gray, Points = { new System.Windows.Point(0, 0), new System.Windows.Point(ArrowWidth, 0), new System.Windows.Point(4, ArrowHeight) }, Fill = System.Windows.Media.Brushes.DarkBlue };
             Canvas.SetTop(contentPolygon, 0);
             Canvas.SetLeft(contentPolygon, 0);
             this.Children.Add(contentPolygon);

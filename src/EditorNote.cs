@@ -289,17 +289,17 @@ namespace NekoChord
             // becomes 16.
             var noteTypePix = pixsInTick * (int)MainWindow.Model.Editor.NoteType;
             Canvas.SetLeft(this, Math.Round(left / noteTypePix, MidpointRounding.AwayFromZero) * noteTypePix);
-            Canvas.SetTop(this, Math.Round(top / 9, MidpointRounding.AwayFromZero) * 9);
+            Canvas.SetTop(this, Math.Round(top / ScoreEditor.NoteHeight, MidpointRounding.AwayFromZero) * ScoreEditor.NoteHeight);
 
             // Totals are measured from the drag start. Subtracting the previous totals gives the
             // step since the last event.
             int ticksAbsolute = (int)Math.Round((Canvas.GetLeft(this) - leftBeforeMove) / pixsInTick, MidpointRounding.AwayFromZero);
-            int keysAbsolute = (int)Math.Round((Canvas.GetTop(this) - topBeforeMove) / 9, MidpointRounding.AwayFromZero);
+            int keysAbsolute = (int)Math.Round((Canvas.GetTop(this) - topBeforeMove) / ScoreEditor.NoteHeight, MidpointRounding.AwayFromZero);
 
             int ticksDelta = ticksAbsolute - previousMovingTicksAbsolute;
             int keysDelta = -(keysAbsolute - previousMovingKeysAbsolute);
 
-            double widthDelta = Canvas.GetLeft(this) - leftBeforeMove;
+            double leftDelta = Canvas.GetLeft(this) - leftBeforeMove;
             double topDelta = Canvas.GetTop(this) - topBeforeMove;
 
             // Moving is raised only when the snapped tick or key changes, not on every pixel of
@@ -311,7 +311,7 @@ namespace NekoChord
                         Location = this.Location,
                         TicksDelta = ticksDelta,
                         KeysDelta = keysDelta,
-                        PixsDeltaX = widthDelta - previousMovingLeftAbsolute,
+                        PixsDeltaX = leftDelta - previousMovingLeftAbsolute,
                         PixsDeltaY = topDelta - previousMovingTopAbsolute
                     });
                     anywhereMoved = true;
@@ -321,7 +321,7 @@ namespace NekoChord
             previousMovingTicksAbsolute = ticksAbsolute;
             previousMovingKeysAbsolute = keysAbsolute;
             previousMovingTopAbsolute = topDelta;
-            previousMovingLeftAbsolute = widthDelta;
+            previousMovingLeftAbsolute = leftDelta;
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace NekoChord
                                   new NoteMoveEventArgs {
                                       Location = this.Location,
                                       TicksDelta = (int)Math.Round((Canvas.GetLeft(this) - leftBeforeMove) / pixsInTick, MidpointRounding.AwayFromZero),
-                                      KeysDelta = -(int)Math.Round((Canvas.GetTop(this) - topBeforeMove) / 9, MidpointRounding.AwayFromZero),
+                                      KeysDelta = -(int)Math.Round((Canvas.GetTop(this) - topBeforeMove) / ScoreEditor.NoteHeight, MidpointRounding.AwayFromZero),
                                       PixsDeltaX = Canvas.GetLeft(this) - leftBeforeMove,
                                       PixsDeltaY = Canvas.GetTop(this) - topBeforeMove
                 });

@@ -64,12 +64,12 @@ namespace NekoChord
             // drawn below. Its initial "120" is the value a new marker shows until Tempo is set.
             contentText = new TextBlock { Text = "120", FontSize = 9, HorizontalAlignment = HorizontalAlignment.Left, TextAlignment = TextAlignment.Center };
             Canvas.SetTop(contentText, 0);
-            Canvas.SetLeft(contentText, 8);
+            Canvas.SetLeft(contentText, ArrowWidth);
             contentCanvas.Children.Add(contentText);
 
             // This triangle spans ArrowWidth by ArrowHeight (8 by 10) and points down to the
             // marker's tick position.
-            contentPolygon = new Polygon { Stroke = System.Windows.Media.Brushes.Gray, Points = { new Point(0, 0), new Point(8, 0), new Point(4, 10) }, Fill = System.Windows.Media.Brushes.OrangeRed };
+            contentPolygon = new Polygon { Stroke = System.Windows.Media.Brushes.Gray, Points = { new Point(0, 0), new Point(ArrowWidth, 0), new Point(4, ArrowHeight) }, Fill = System.Windows.Media.Brushes.OrangeRed };
             Canvas.SetTop(contentPolygon, 0);
             Canvas.SetLeft(contentPolygon, 0);
             contentCanvas.Children.Add(contentPolygon);

@@ -230,10 +230,10 @@ namespace NekoChord
 		public HiPassFilter( double samplingRate = 22050.0, double cutoffFrequency = 37.50, double q = 0.860 )
 		{
 			double w = 2.0 * System.Math.PI * cutoffFrequency / samplingRate;
-			double a = System.Math.Sin( w ) / ( 2 * q );
-			this.a0 = 1.0 + a;
+			double alpha = System.Math.Sin( w ) / ( 2 * q );
+			this.a0 = 1.0 + alpha;
 			this.a1 = -2.0 * System.Math.Cos( w );
-			this.a2 = 1.0 - a;
+			this.a2 = 1.0 - alpha;
 			this.b0 = ( 1.0 + System.Math.Cos( w ) ) / 2.0;
 			this.b1 = -( 1.0 + System.Math.Cos( w ) );
 			this.b2 = ( 1.0 + System.Math.Cos( w ) ) / 2.0;

@@ -26,7 +26,7 @@ namespace NekoChord {
 			var width = PixsInTick * MainWindow.Model.Editor.Score.Parts.First().Notes.Count;
 			// Key 107 is the bottom row and each row is 9 pixels tall, so the height reaches the
 			// bottom edge of the lowest key.
-			var height = GetY(107) + 9;
+			var height = GetY(107) + NoteHeight;
 			// A list per key, not a single shape, because several tiles can share the same
 			// geometry; each match consumes one of them.
 			var tilesOld = new Dictionary<BackgroundTileViewBufferKey, IList<Rectangle>>();
@@ -43,7 +43,7 @@ namespace NekoChord {
 			}
 			// 108 key rows, 0 to 107; row index is flipped so that higher keys sit nearer the top.
 			for (var key = 0; key < 108; key++) {
-				var background = Brushes.WhiteSmoke as SolidColorBrush;
+				var background = Brushes.WhiteSmoke;
 				if (Pitch.IsSharp(key)) {
 					background = Brushes.LightGray;
 				}
@@ -63,7 +63,7 @@ namespace NekoChord {
 				}
 				else {
 					var rect = new Rectangle {
-						Fill = background, Width = width, Height = 9, Name = "backgroundTile",
+						Fill = background, Width = width, Height = NoteHeight, Name = "backgroundTile",
 						Tag = key
 					};
 					Canvas.SetTop(rect, top);
@@ -135,7 +135,7 @@ namespace NekoChord {
 				// An octave separator is drawn only above keys whose relative key is 10; the extra
 				// 9 pixels move it up one row height.
 				if (Pitch.ToRelativeKey(key) == 10) {
-					var y = GetY(108 - key - 1) - 9 - 0.5;
+					var y = GetY(108 - key - 1) - NoteHeight - 0.5;
 					var lineNew = new BackgroundLineViewBufferKey {X1 = 0, Y1 = y, X2 = width, Y2 = y};
 					if (linesOcturveOld.ContainsKey(lineNew)) {
 						var line = linesOcturveOld[lineNew].First();
@@ -320,7 +320,7 @@ namespace NekoChord {
 						}
 						else {
 							var note = new EditorNote(location, PixsInTick, entryMin, entryMax) {
-								Fill = gradationBrush, Width = width, Height = 9, Name = "note"
+								Fill = gradationBrush, Width = width, Height = NoteHeight, Name = "note"
 							};
 							Canvas.SetLeft(note, left);
 							Canvas.SetTop(note, top);
@@ -564,7 +564,7 @@ namespace NekoChord {
 				var rectangle = new Rectangle {
 					Fill = GradationBrush.From(highlight.Color),
 					Width = highlight.Length * PixsInTick,
-					Height = 9,
+					Height = NoteHeight,
 					RadiusX = 3,
 					RadiusY = double.MaxValue,
 					ToolTip = highlight.Name,

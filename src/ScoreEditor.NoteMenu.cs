@@ -259,9 +259,9 @@ namespace NekoChord
 		void GenerateChord(object sender, bool forUpper)
 		{
 			var loc = Location.FromID((sender as MenuItem).Name);
-			// restKey is the key of the clicked note. It is passed to the chord window as the
+			// clickedKey is the key of the clicked note. It is passed to the chord window as the
 			// lower or upper bound depending on forUpper, and the other bound is -1.
-			var restKey = MainWindow.Model.Editor.Score.Parts[loc.Part].Notes[loc.Tick].Key;
+			var clickedKey = MainWindow.Model.Editor.Score.Parts[loc.Part].Notes[loc.Tick].Key;
 
 			var keysAndColors = new List<KeyAndColor>();
 			foreach(var part in MainWindow.Model.Editor.Score.Parts)
@@ -273,8 +273,8 @@ namespace NekoChord
 			}
 			var chordWindow = new ChordSelectionWindow(
 				keysAndColors,
-				forUpper? -1: restKey,
-				forUpper? restKey: -1,
+				forUpper? -1: clickedKey,
+				forUpper? clickedKey: -1,
 				MainWindow.Model.Editor.Score.Parts[loc.Part].Instrument){
 				Owner = MainWindow.Instance};
 			chordWindow.ShowDialog();
@@ -283,7 +283,7 @@ namespace NekoChord
 
 			// The clicked note's key is removed from the picked chord, so that note is not placed
 			// a second time.
-			chordWindow.ConstituentKeys.Remove(restKey);
+			chordWindow.ConstituentKeys.Remove(clickedKey);
 
 			int startTick = ModelUtil.GetNoteStartPosition(
 				MainWindow.Model.Editor.Score.Parts[loc.Part],
@@ -675,7 +675,7 @@ namespace NekoChord
 					{
 						// The echo volume is half the source volume, rounded down, with 1 as the
 						// floor. A volume of 1 gives 0 and is raised to 1.
-						int volume = (int) sourcePart.Notes[t].Volume / 2;
+						int volume = sourcePart.Notes[t].Volume / 2;
 						if(volume == 0)
 							volume = 1;
 						Note note = new Note(sourcePart.Notes[t].Key, volume, false);
@@ -800,8 +800,8 @@ namespace NekoChord
 					
 					Beat nowBeat = null;
 					int tick = 0;
-					int barSize = 0;
-					// The score is walked one bar at a time, and barSize counts bars as an index
+					int barIndex = 0;
+					// The score is walked one bar at a time, and barIndex counts bars as an index
 					// into selectedKeysPerBar. A value of -1 for a bar means no key was chosen for
 					// it. nowBeat is only assigned at ticks listed in Beats, so a Beats entry is
 					// expected at tick 0.
@@ -813,9 +813,9 @@ namespace NekoChord
 						// tick. Inside the bar, only ticks where some Root part has a selected
 						// note receive the chosen key.
 						if(MainWindow.Model.Editor.Score.Parts[targetPart].Notes[tick] == null
-						&& selectedKeysPerBar[barSize] != -1)
+						&& selectedKeysPerBar[barIndex] != -1)
 						{
-							var note = new Note(selectedKeysPerBar[barSize], MainWindow.Model.Editor.DefaultVolume, false);
+							var note = new Note(selectedKeysPerBar[barIndex], MainWindow.Model.Editor.DefaultVolume, false);
 							for(int m=0; m<nowBeat.ToBarSizeInTick(); m++)
 							{
 								foreach(var part in MainWindow.Model.Editor.Score.Parts)
@@ -829,7 +829,7 @@ namespace NekoChord
 							}
 						}
 						tick += nowBeat.ToBarSizeInTick();
-						barSize++;
+						barIndex++;
 					}
 				}, true){Owner = MainWindow.Instance}.ShowDialog();
 				
@@ -891,7 +891,7 @@ namespace NekoChord
 					
 					Beat nowBeat = null;
 					int tick = 0;
-					int barSize = 0;
+					int barIndex = 0;
 					while(tick < MainWindow.Model.Editor.Score.Parts[targetPart].Notes.Count)
 					{
 						if(MainWindow.Model.Editor.Score.Beats.ContainsKey(tick))
@@ -900,9 +900,9 @@ namespace NekoChord
 						// key exists for it. Inside the bar, only ticks under a selected Melody
 						// note are written.
 						if(MainWindow.Model.Editor.Score.Parts[targetPart].Notes[tick] == null
-						&& selectedKeysPerBar[barSize] != -1)
+						&& selectedKeysPerBar[barIndex] != -1)
 						{
-							var note = new Note(selectedKeysPerBar[barSize], MainWindow.Model.Editor.DefaultVolume, false);
+							var note = new Note(selectedKeysPerBar[barIndex], MainWindow.Model.Editor.DefaultVolume, false);
 							for(int m=0; m<nowBeat.ToBarSizeInTick(); m++)
 							{
 								foreach(var part in MainWindow.Model.Editor.Score.Parts)
@@ -916,7 +916,7 @@ namespace NekoChord
 							}
 						}
 						tick += nowBeat.ToBarSizeInTick();
-						barSize++;
+						barIndex++;
 					}
 				}, true){Owner = MainWindow.Instance}.ShowDialog();
 				

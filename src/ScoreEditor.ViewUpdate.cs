@@ -445,8 +445,8 @@ namespace NekoChord
             }
 
             // テンポリストを作成します
-            List<double> tempos = new List<double>();
-            double tempo = 0;
+            List<double> tickTimes = new List<double>();
+            double time = 0;
             int nowTempo = -1;
             for (int i = 0; i < MainWindow.Model.Editor.Score.Parts.First().Notes.Count; i++)
             {
@@ -458,10 +458,10 @@ namespace NekoChord
                 // (120 / tempo) seconds. For example, at a value of 120 a tick is about 0.0052 s.
                 // If no tempo is keyed at or before a tick, nowTempo stays -1 and the times come
                 // out negative.
-                double bpm = (double)120 / nowTempo;
-                double tickTIme = (double)1 / 32 / 6 * bpm;
-                tempos.Add(tempo);
-                tempo += tickTIme;
+                double tempoScale = (double)120 / nowTempo;
+                double tickTIme = (double)1 / 32 / 6 * tempoScale;
+                tickTimes.Add(time);
+                time += tickTIme;
             }
 
             // ビート秒数から実際の点の時刻を算出します
@@ -473,8 +473,8 @@ namespace NekoChord
                 // search runs on the list trimmed by earlier points, so start is relative to the
                 // remaining ticks. If no tick reaches i * 0.4, start is -1, and RemoveRange(0, 0)
                 // removes nothing.
-                int start = tempos.FindIndex(s => s >= i * 0.4);
-                tempos.RemoveRange(0, start + 1);
+                int start = tickTimes.FindIndex(s => s >= i * Loudness.IntervalSeconds);
+                tickTimes.RemoveRange(0, start + 1);
                 // indexDeduct accumulates the ticks trimmed so far, so minus one it is the tick
                 // found, which is scaled by PixsInTick and shifted 5 pixels left.
                 indexDeduct += start + 1;
@@ -515,7 +515,7 @@ namespace NekoChord
         public static double GetY(int rowIndex)
         {
             // Each row is 9 pixels high.
-            return rowIndex * 9;
+            return rowIndex * NoteHeight;
         }
 
         /// <summary>

@@ -236,7 +236,7 @@ namespace NekoChord
                             var left = tick * PixsInTick + 2;
                             // The row index is 108 - Key - 1, so Key 60 gives row 47; the label
                             // then sits 6 pixels below that row's GetY.
-                            var top = GetY(108 - currentPart.Notes[tick].Key - 1) + 9 - 3;
+                            var top = GetY(108 - currentPart.Notes[tick].Key - 1) + NoteHeight - 3;
 
                             TextBlock textBlock;
                             var key = new VolumeViewBufferKey {
