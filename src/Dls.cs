@@ -28,11 +28,11 @@ namespace NekoChord
                 ParseBody(reader.BaseStream, out var instruments, out var wavePool);
 
                 dls.Instruments = new Instrument[instruments.Length];
-                var t1s = new List<Task>();
+                var tasks = new List<Task>();
                 for (int i = 0; i < instruments.Length; i++)
                 {
                     var nth = i;
-                    t1s.Add(Task.Run(() =>
+                    tasks.Add(Task.Run(() =>
                     {
                         dls.Instruments[nth] = new Instrument()
                         {
@@ -190,20 +190,20 @@ namespace NekoChord
                         }
                     }));
                 }
-                var t1 = Task.WhenAll(t1s);
-                while (!t1.IsCompleted) { }
+                var task = Task.WhenAll(tasks);
+                while (!task.IsCompleted) { }
                 // A step that failed fails the whole file, not just a half-built instrument.
-                t1.GetAwaiter().GetResult();
+                task.GetAwaiter().GetResult();
                 // 音がない楽器を取り除く
-                var insTs = new List<Instrument>();
+                var validInstruments = new List<Instrument>();
                 foreach (var inst in dls.Instruments)
                 {
                     if (inst != null)
                     {
-                        insTs.Add(inst);
+                        validInstruments.Add(inst);
                     }
                 }
-                dls.Instruments = insTs.ToArray();
+                dls.Instruments = validInstruments.ToArray();
             }
             return dls;
         }
@@ -1928,7 +1928,7 @@ namespace NekoChord
         private static (int loopType, int loopStart, int loopLength, int fineTune)? ParseWaveSampleChunk(Stream stream)
         {
             var pos0 = stream.Position;
-            var riff = new byte[4];
+            var wsmp = new byte[4];
             var size = new byte[4];
             var cbSize = new byte[4];
             var usUnityNote = new byte[2];
@@ -1936,11 +1936,11 @@ namespace NekoChord
             var lAttenuation = new byte[4];
             var fusOptions = new byte[4];
             var cSampleLoopsBytes = new byte[4];
-            if (stream.Read(riff, 0, riff.Length) != riff.Length)
+            if (stream.Read(wsmp, 0, wsmp.Length) != wsmp.Length)
             {
                 throw new Exception(Resources.UnknownDlsFormat);
             }
-            if (Encoding.ASCII.GetString(riff) != "wsmp")
+            if (Encoding.ASCII.GetString(wsmp) != "wsmp")
             {
                 stream.Position = pos0;
                 return null;
@@ -2131,17 +2131,17 @@ namespace NekoChord
                 stream.Position = pos0;
                 return null;
             }
-            var size = new List<byte>();
+            var charList = new List<byte>();
             while ((x = stream.ReadByte()) >= 0)
             {
-                size.Add((byte)x);
-                if (size.Count >= 1 && size[size.Count - 1] == 0)
+                charList.Add((byte)x);
+                if (charList.Count >= 1 && charList[charList.Count - 1] == 0)
                 {
-                    size.RemoveRange(size.Count - 1, 1);
+                    charList.RemoveRange(charList.Count - 1, 1);
                     break;
                 }
             }
-            var lChars = Encoding.ASCII.GetString(size.ToArray());
+            var lChars = Encoding.ASCII.GetString(charList.ToArray());
             // padding byte
             if (stream.ReadByte() != 0)
             {

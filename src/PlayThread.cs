@@ -143,8 +143,8 @@ namespace NekoChord
 					bpm = model.Editor.Score.Tempos[i];
 				}
 
-				double eighthNoteSeconds = 120.0 / bpm;
-				double additionSeconds = (1.0 / 192.0) * eighthNoteSeconds;
+				double halfNoteSeconds = 120.0 / bpm;
+				double additionSeconds = (1.0 / 192.0) * halfNoteSeconds;
 				seconds.Add(sumSeconds);
 				sumSeconds += additionSeconds;
 			}
@@ -165,8 +165,8 @@ namespace NekoChord
 			{ }
 
 			// Cursor time as a sample count, e.g. 2.5 s skips 55125 samples.
-			double ticks = seconds[model.Editor.Cursor] * 22050;
-			Wave = task.Result.Skip((int)ticks).ToArray();  // play only after cursor
+			double skippedSamples = seconds[model.Editor.Cursor] * 22050;
+			Wave = task.Result.Skip((int)skippedSamples).ToArray();  // play only after cursor
 
 			var voiceTask = Sound.Play(Wave, playAsync: true); // smooth playing
 			while (!voiceTask.IsCompleted)

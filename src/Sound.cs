@@ -36,7 +36,7 @@ namespace NekoChord
             Instruments.Clear();
 
             int dlsCount = 0;
-            int instrumentCount = 0;
+            int parsedDlsCount = 0;
             try
             {
                 // まずModelsのDLSを読む
@@ -65,7 +65,7 @@ namespace NekoChord
                             Instruments.Add(instrument);
                         // Counted once per parsed file, not once per instrument, so the first
                         // returned value counts DLS files that parsed.
-                        instrumentCount++;
+                        parsedDlsCount++;
                     }
             }
             catch { }
@@ -74,13 +74,13 @@ namespace NekoChord
             var nameTable = new Dictionary<string, int>();
             // The first instrument keeps its name, and later ones with that name become "X (1)",
             // "X (2)" and so on. The counter stays keyed by the name before the suffix is added.
-            foreach (var i in Instruments)
-                if (nameTable.ContainsKey(i.Name)) {
-                    nameTable[i.Name]++;
-                    i.Name += " (" + nameTable[i.Name] + ")";
+            foreach (var instrument in Instruments)
+                if (nameTable.ContainsKey(instrument.Name)) {
+                    nameTable[instrument.Name]++;
+                    instrument.Name += " (" + nameTable[instrument.Name] + ")";
                 }
                 else
-                    nameTable.Add(i.Name, 0);
+                    nameTable.Add(instrument.Name, 0);
 
             // The new banks can change how a score sounds, so the cached score waveform is
             // dropped.
@@ -89,7 +89,7 @@ namespace NekoChord
             previousDecays = null;
             previousWave = null;
 
-            return (instrumentCount, dlsCount);
+            return (parsedDlsCount, dlsCount);
         }
 
         public static void Stop()
@@ -142,7 +142,7 @@ namespace NekoChord
             IDictionary<int, int> tempos
         )
         {
-            int waveSize = GetWaveSizeOfNote(part, noteStartPosition, tempos, 22050);
+            int waveSize = GetWaveSizeOfNote(part, noteStartPosition, tempos, Dls.SamplingRate);
             // 2205 samples is 0.1 s at 22050 Hz. This extra tail fades out and overlaps the next
             // note when a score is built.
             int cutSize = 2205;
@@ -245,9 +245,9 @@ namespace NekoChord
                         }
                     }
                 }
-                double quarterNoteLength = 120.0 / currentTempo;
-                double sixteenthNoteLength = (1.0 / 192.0) * quarterNoteLength;
-                seconds += sixteenthNoteLength;
+                double halfNoteLength = 120.0 / currentTempo;
+                double positionLength = (1.0 / 192.0) * halfNoteLength;
+                seconds += positionLength;
             }
             return (int)(seconds * samplingRate);
         }

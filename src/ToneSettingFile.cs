@@ -56,14 +56,14 @@ namespace NekoChord
             return current;
         }
 
-        private static bool ReadValueAndSetRatio(StreamReader src, int nth, IList<double> model)
+        private static bool ReadValueAndSetRatio(StreamReader src, int nth, IList<double> ratios)
         {
             var ratioStr = src.ReadLine();
             if (ratioStr == null) return false;
             // Parsing uses the current culture, the same culture Save writes numbers with.
             if (double.TryParse(ratioStr, out double value))
             {
-                model[nth] = value;
+                ratios[nth] = value;
                 return true;
             }
             else
