@@ -36,13 +36,13 @@ namespace NekoChord
 				// tick 0.
 				stream.WriteLine( "time=" + (int)this.Score.Beats.First().Value.Numerator + "/" + (int)this.Score.Beats.First().Value.Denominator );
 				stream.Write( "tempo=" );
-				var list = this.Score.Tempos.ToList();
-				for ( int i = 0; i < list.Count; i++ )
+				var tempos = this.Score.Tempos.ToList();
+				for ( int i = 0; i < tempos.Count; i++ )
 				{
 					// Each tempo is written as "tickTvalue", with commas between entries, e.g.
 					// 0T120,1920T90.
-					stream.Write( list[i].Key + "T" + list[i].Value );
-					if ( i + 1 < list.Count )
+					stream.Write( tempos[i].Key + "T" + tempos[i].Value );
+					if ( i + 1 < tempos.Count )
 					{
 						stream.Write( "," );
 					}
@@ -217,12 +217,12 @@ namespace NekoChord
 				if ( index >= lines.Length ) throw new Exception( Resources.FileBroken );
 
 				// time=4/4
-				string[] sv = lines[index++].Split( '=' );
-				if ( sv.Length != 2 ) throw new Exception( Resources.FileBroken );
-				string[] sv2 = sv[1].Split( '/' );
-				if ( sv2.Length != 2 ) throw new Exception( Resources.FileBroken );
+				string[] time = lines[index++].Split( '=' );
+				if ( time.Length != 2 ) throw new Exception( Resources.FileBroken );
+				string[] fraction = time[1].Split( '/' );
+				if ( fraction.Length != 2 ) throw new Exception( Resources.FileBroken );
 				int num, den;
-				if ( !int.TryParse( sv2[0], out num ) || !int.TryParse( sv2[1], out den ) )
+				if ( !int.TryParse( fraction[0], out num ) || !int.TryParse( fraction[1], out den ) )
 				{
 					throw new Exception( Resources.FileBroken );
 				}
@@ -241,13 +241,13 @@ namespace NekoChord
 				{
 					string[] tempo = lines[index++].Split( '=' );
 					if ( tempo.Length != 2 ) throw new Exception( Resources.FileBroken );
-					foreach ( var ii in tempo[1].Split( ',' ) )
+					foreach ( var entry in tempo[1].Split( ',' ) )
 					{
-						if ( ii == "" ) continue;
-						var ii2 = ii.Split( 'T' );
-						int a, b;
-						if ( ii2.Length != 2 || !int.TryParse( ii2[0], out a ) || !int.TryParse( ii2[1], out b ) ) throw new Exception( Resources.FileBroken );
-						result.Score.Tempos.Add( a, b );
+						if ( entry == "" ) continue;
+						var fields = entry.Split( 'T' );
+						int tick, tempoValue;
+						if ( fields.Length != 2 || !int.TryParse( fields[0], out tick ) || !int.TryParse( fields[1], out tempoValue ) ) throw new Exception( Resources.FileBroken );
+						result.Score.Tempos.Add( tick, tempoValue );
 					}
 				}
 
@@ -259,8 +259,8 @@ namespace NekoChord
 					// two pieces and the file counts as broken.
 					if ( mml.Length != 2 ) throw new Exception( Resources.FileBroken );
 					IList<Part> parts;
-					IDictionary<int, int> distances;
-					parts = Mml.Parse( mml[1], out distances );
+					IDictionary<int, int> tempos;
+					parts = Mml.Parse( mml[1], out tempos );
 					// Part types are not stored in the file. The first loaded part becomes Melody,
 					// the next two Chord and a fourth Chorus.
 					if ( parts.Count >= 1 )
@@ -288,21 +288,21 @@ namespace NekoChord
 					if ( index >= lines.Length ) throw new Exception( Resources.FileBroken );
 					string[] partNames = lines[index++].Split( new[] { '=' }, 2 );
 					if ( partNames.Length != 2 ) throw new Exception( Resources.FileBroken );
-					string pn = partNames[1];
-					if ( parts.Count >= 1 ) parts[0].Name = pn + "/" + Resources.Melody;
-					if ( parts.Count >= 2 ) parts[1].Name = pn + "/" + Resources.Chord1;
-					if ( parts.Count >= 3 ) parts[2].Name = pn + "/" + Resources.Chord2;
-					if ( parts.Count == 4 ) parts[3].Name = pn + "/" + Resources.Chorus;
+					string trackName = partNames[1];
+					if ( parts.Count >= 1 ) parts[0].Name = trackName + "/" + Resources.Melody;
+					if ( parts.Count >= 2 ) parts[1].Name = trackName + "/" + Resources.Chord1;
+					if ( parts.Count >= 3 ) parts[2].Name = trackName + "/" + Resources.Chord2;
+					if ( parts.Count == 4 ) parts[3].Name = trackName + "/" + Resources.Chorus;
 
 					string defaultInstrument;
 					// program=21
 					if ( index >= lines.Length ) throw new Exception( Resources.FileBroken );
 					string[] program = lines[index++].Split( '=' );
 					if ( program.Length != 2 ) throw new Exception( Resources.FileBroken );
-					int number1;
-					if ( program.Length != 2 || !int.TryParse( program[1], out number1 ) ) throw new Exception( Resources.FileBroken );
+					int programNumber;
+					if ( program.Length != 2 || !int.TryParse( program[1], out programNumber ) ) throw new Exception( Resources.FileBroken );
 					// All non-chorus parts share one program. Unknown numbers load as Piano.
-					defaultInstrument = NumberToInstrumentName( number1 );
+					defaultInstrument = NumberToInstrumentName( programNumber );
 
 					if ( parts.Count >= 1 ) parts[0].Instrument = defaultInstrument;
 					if ( parts.Count >= 2 ) parts[1].Instrument = defaultInstrument;
@@ -312,9 +312,9 @@ namespace NekoChord
 					if ( index >= lines.Length ) throw new Exception( Resources.FileBroken );
 					string[] songProgram = lines[index++].Split( '=' );
 					if ( songProgram.Length != 2 ) throw new Exception( Resources.FileBroken );
-					int number2;
-					if ( songProgram.Length != 2 || !int.TryParse( songProgram[1], out number2 ) ) throw new Exception( Resources.FileBroken );
-					string songInstrument = NumberToInstrumentName( number2 );
+					int songProgramNumber;
+					if ( songProgram.Length != 2 || !int.TryParse( songProgram[1], out songProgramNumber ) ) throw new Exception( Resources.FileBroken );
+					string songInstrument = NumberToInstrumentName( songProgramNumber );
 					// -1 falls to the Piano default, but it is only applied when a fourth part
 					// exists.
 					if ( parts.Count >= 4 ) parts[3].Instrument = songInstrument;
@@ -380,9 +380,9 @@ namespace NekoChord
 							int tick;
 							if ( timeSig.Length != 2 || !int.TryParse( timeSig[0], out tick ) ) throw new Exception( Resources.FileBroken );
 							timeSig = timeSig[1].Split( '/' );
-							int num1, den1;
-							if ( timeSig.Length != 2 || !int.TryParse( timeSig[0], out num1 ) || !int.TryParse( timeSig[1], out den1 ) ) throw new Exception( Resources.FileBroken );
-							result.Score.Beats.Add( tick, new Beat() { Numerator = (Numerator)num1, Denominator = (Denominator)den1 } );
+							int numerator, denominator;
+							if ( timeSig.Length != 2 || !int.TryParse( timeSig[0], out numerator ) || !int.TryParse( timeSig[1], out denominator ) ) throw new Exception( Resources.FileBroken );
+							result.Score.Beats.Add( tick, new Beat() { Numerator = (Numerator)numerator, Denominator = (Denominator)denominator } );
 						}
 					}
 				}

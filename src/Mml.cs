@@ -783,13 +783,13 @@ namespace NekoChord
             List<Part> ret = new List<Part>();
             tempos = null;
 
-            string[] strs = mml.Split(new char[] { ',' });
-            for(int i = 0; i< strs.Length; i++)
+            string[] sections = mml.Split(new char[] { ',' });
+            for(int i = 0; i< sections.Length; i++)
             {
-                string mmlPartString = strs[i];
+                string mmlPartString = sections[i];
                 // Only the last section has ";" stripped, so a ";" anywhere else fails as an
                 // unknown command.
-                if(i == (strs.Length -1))
+                if(i == (sections.Length -1))
                 {
                     mmlPartString = mmlPartString.Replace(";", ""); // 末尾の;を除去
                 }

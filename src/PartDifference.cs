@@ -42,12 +42,10 @@ namespace NekoChord
 				}
 				else if (cloneOfCurrent.Notes[i] != null && oldClone.Notes[i] != null)
 				{
-					// These read start/end from the opposite parts to what their names say; only
-					// equality is tested, so the result is unaffected.
-					var oldStart = ModelUtil.GetNoteStartPosition(cloneOfCurrent, i);
-					var oldEnd = ModelUtil.GetNoteEndPosition(cloneOfCurrent, i);
-					var newStart = ModelUtil.GetNoteStartPosition(oldClone, i);
-					var newEnd = ModelUtil.GetNoteEndPosition(oldClone, i);
+					var newStart = ModelUtil.GetNoteStartPosition(cloneOfCurrent, i);
+					var newEnd = ModelUtil.GetNoteEndPosition(cloneOfCurrent, i);
+					var oldStart = ModelUtil.GetNoteStartPosition(oldClone, i);
+					var oldEnd = ModelUtil.GetNoteEndPosition(oldClone, i);
 
 					if (oldStart == newStart && oldEnd == newEnd)
 					{

@@ -187,7 +187,7 @@ namespace NekoChord
 			int hash = 0;
 			// Beats, tempos and comments are left out of the hash, which stays consistent with
 			// Equals because equal scores have equal parts.
-			foreach(var x in Parts) { hash = hash ^ x.GetHashCode(); }
+			foreach(var part in Parts) { hash = hash ^ part.GetHashCode(); }
 			return hash;
 		}
 

@@ -17,24 +17,24 @@ namespace NekoChord
         /// </summary>
         public static IList<Track> Generate(Score score)
         {
-            var gen = new List<Track>();
+            var tracks = new List<Track>();
             foreach (var part in score.Parts)
             {
                 if (part.Type == PartType.Chorus)
                 {
                     Track target = null;
-                    foreach (var track in gen) if (track.Chorus == null) { target = track; break; }
+                    foreach (var track in tracks) if (track.Chorus == null) { target = track; break; }
                     if (target == null)
                     {
-                        gen.Add(new Track());
-                        target = gen.Last();
+                        tracks.Add(new Track());
+                        target = tracks.Last();
                     }
                     target.Chorus = part;
                 }
                 else
                 {
                     bool isFind = false;
-                    foreach (var track in gen)
+                    foreach (var track in tracks)
                     {
                         if (track.Melody == null)
                         {
@@ -55,10 +55,10 @@ namespace NekoChord
                             break;
                         }
                     }
-                    if (!isFind) gen.Add(new Track { Melody = part });
+                    if (!isFind) tracks.Add(new Track { Melody = part });
                 }
             }
-            return gen;
+            return tracks;
         }
     }
 }

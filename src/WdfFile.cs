@@ -63,31 +63,6 @@ namespace NekoChord {
                     if(stream.ReadLine() == null) {
                         throw new Exception(Resources.FileBroken);
                     }
-                    string tempoCountStr = stream.ReadLine();
-                    if(tempoCountStr == null || !int.TryParse(tempoCountStr, out int tempoCount)) {
-                        throw new Exception(Resources.FileBroken);
-                    }
-                    for(var i = 0; i < tempoCount; ++i) {
-                        string tempoStr = stream.ReadLine();
-                        if(tempoStr == null) {
-                            throw new Exception(Resources.FileBroken);
-                        }
-                        string[] temps = tempoStr.Split(',');
-                        if(temps.Length != 3) {
-                            throw new Exception(Resources.FileBroken);
-                        }
-                        if(!int.TryParse(temps[0], out int pos) ||
-                           !int.TryParse(temps[1], out int num) ||
-                           !int.TryParse(temps[2], out int den)) {
-                            throw new Exception(Resources.FileBroken);
-                        }
-                        document.Score.Beats.Add(pos, new Beat { Numerator = (Numerator)num, Denominator = (Denominator)den });
-                    }
-
-                    // テンポ記号読み込み
-                    if(stream.ReadLine() == null) {
-                        throw new Exception(Resources.FileBroken);
-                    }
                     string beatCountStr = stream.ReadLine();
                     if(beatCountStr == null || !int.TryParse(beatCountStr, out int beatCount)) {
                         throw new Exception(Resources.FileBroken);
@@ -98,11 +73,36 @@ namespace NekoChord {
                             throw new Exception(Resources.FileBroken);
                         }
                         string[] beats = beatStr.Split(',');
-                        if(beats.Length != 2) {
+                        if(beats.Length != 3) {
                             throw new Exception(Resources.FileBroken);
                         }
                         if(!int.TryParse(beats[0], out int pos) ||
-                           !int.TryParse(beats[1], out int tempo)) {
+                           !int.TryParse(beats[1], out int num) ||
+                           !int.TryParse(beats[2], out int den)) {
+                            throw new Exception(Resources.FileBroken);
+                        }
+                        document.Score.Beats.Add(pos, new Beat { Numerator = (Numerator)num, Denominator = (Denominator)den });
+                    }
+
+                    // テンポ記号読み込み
+                    if(stream.ReadLine() == null) {
+                        throw new Exception(Resources.FileBroken);
+                    }
+                    string tempoCountStr = stream.ReadLine();
+                    if(tempoCountStr == null || !int.TryParse(tempoCountStr, out int tempoCount)) {
+                        throw new Exception(Resources.FileBroken);
+                    }
+                    for(var i = 0; i < tempoCount; ++i) {
+                        string tempoStr = stream.ReadLine();
+                        if(tempoStr == null) {
+                            throw new Exception(Resources.FileBroken);
+                        }
+                        string[] tempos = tempoStr.Split(',');
+                        if(tempos.Length != 2) {
+                            throw new Exception(Resources.FileBroken);
+                        }
+                        if(!int.TryParse(tempos[0], out int pos) ||
+                           !int.TryParse(tempos[1], out int tempo)) {
                             throw new Exception(Resources.FileBroken);
                         }
                         document.Score.Tempos.Add(pos, tempo);

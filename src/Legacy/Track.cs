@@ -131,7 +131,7 @@ namespace NekoChord {
 			{
 				if (chord.Arpeggios.Count == 0) return; // バグがあったので念の為early-returnしておく。
 				// Arpeggios with no enabled note sort last through the -1 and are then skipped.
-				var arpeggios = chord.Arpeggios.OrderByDescending(a => a.Notes.Max(n => n.PlayEnabled ? (double)n.Frequency : -1));
+				var arpeggios = chord.Arpeggios.OrderByDescending(a => a.Notes.Max(n => n.PlayEnabled ? n.Frequency : -1));
 
 				foreach (var arpeggio in arpeggios)
 				{
