@@ -50,7 +50,7 @@ namespace NekoChord {
 			var score = MainWindow.Model.Editor.Score.Clone();
 
 			Beat bar = null;
-			int beforeBarPosition = -1;
+			int previousBarSize = -1;
 
 			int position = 0;
 			int barIndex = 0;
@@ -67,7 +67,7 @@ namespace NekoChord {
 				// Bars with no target key, and bars that keep the reference part's own note, are
 				// skipped. The bar size is still recorded so the next bar can look back over this one.
 				if (melodyKeys[barIndex] == -1 || referenceKeys[barIndex] != -1) {
-					beforeBarPosition = bar.ToBarSizeInTick();
+					previousBarSize = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;
 					continue;
@@ -84,7 +84,7 @@ namespace NekoChord {
 				// If any note would leave the range 0 to 107 after transposing, the bar is left
 				// with its predicted key and no note is written.
 				if (!TryTranspose(calculatedScore, shiftDelta)) {
-					beforeBarPosition = bar.ToBarSizeInTick();
+					previousBarSize = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;
 					continue;
@@ -126,9 +126,8 @@ namespace NekoChord {
 					var error = ExistsDissonance(targetUnits, verificationSetting, referenceMelodyPart, position, bar.ToBarSizeInTick(), cancellationToken);
 
 					if (barIndex > 0) {
-						// beforeBarPosition holds the previous bar's size, not a tick. So position
-						// - beforeBarPosition is the start of the previous bar.
-						targetUnits = GenerateVerificationUnits(calculatedScore, position - beforeBarPosition, beforeBarPosition).Concat(targetUnits).ToList();
+						// position - previousBarSize is the start of the previous bar.
+						targetUnits = GenerateVerificationUnits(calculatedScore, position - previousBarSize, previousBarSize).Concat(targetUnits).ToList();
 					}
 
 					if (position < MainWindow.Model.Editor.Score.Parts.First().Notes.Count() - 1) {
@@ -168,7 +167,7 @@ namespace NekoChord {
 					}
 				}
 
-				beforeBarPosition = bar.ToBarSizeInTick();
+				previousBarSize = bar.ToBarSizeInTick();
 
 				if (progressNotificationCallback != null) {
 					// Progress is reported as the bar's start tick plus one, over the total ticks,
@@ -429,7 +428,7 @@ namespace NekoChord {
 			var score = MainWindow.Model.Editor.Score.Clone();
 
 			Beat bar = null;
-			int beforeBarPosition = -1;
+			int previousBarSize = -1;
 
 			int position = 0;
 			int barIndex = 0;
@@ -445,7 +444,7 @@ namespace NekoChord {
 				}
 
 				if (rootKeys[barIndex] == -1 || referenceRootKeys[barIndex] != -1) {
-					beforeBarPosition = bar.ToBarSizeInTick();
+					previousBarSize = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;
 					continue;
@@ -456,7 +455,7 @@ namespace NekoChord {
 				var calculatedScore = score.Clone();
 
 				if (!TryTranspose(calculatedScore, shiftDelta)) {
-					beforeBarPosition = bar.ToBarSizeInTick();
+					previousBarSize = bar.ToBarSizeInTick();
 					position += bar.ToBarSizeInTick();
 					barIndex++;
 					continue;
@@ -493,7 +492,7 @@ namespace NekoChord {
 					var error = ExistsDissonance(targetUnits, verificationSetting, referenceRootPart, position, bar.ToBarSizeInTick(), cancellationToken);
 
 					if (barIndex > 0) {
-						targetUnits = GenerateVerificationUnits(calculatedScore, position - beforeBarPosition, beforeBarPosition).Concat(targetUnits).ToList();
+						targetUnits = GenerateVerificationUnits(calculatedScore, position - previousBarSize, previousBarSize).Concat(targetUnits).ToList();
 					}
 
 					if (position < MainWindow.Model.Editor.Score.Parts.First().Notes.Count() - 1) {
@@ -529,7 +528,7 @@ namespace NekoChord {
 					}
 				}
 
-				beforeBarPosition = bar.ToBarSizeInTick();
+				previousBarSize = bar.ToBarSizeInTick();
 
 				if (progressNotificationCallback != null) {
 					progressNotificationCallback.Invoke((double)(position + 1) / MainWindow.Model.Editor.Score.Parts.First().Notes.Count);
@@ -673,18 +672,18 @@ namespace NekoChord {
 						value = model.Predict(new[] { (NdArray<float>)input })[0].Data[0];
 					}
 
-					var comp = Frequency.Of[melodyKey] / value;
+					var rootFrequency = Frequency.Of[melodyKey] / value;
 					var baseCandKey = -1;
 					var baseCandError = double.MaxValue;
 					for (int k = 0; k < 108; k++) {
-						var error = Math.Abs(Frequency.Of[k] - comp);
+						var error = Math.Abs(Frequency.Of[k] - rootFrequency);
 						if (error < baseCandError) {
 							baseCandError = error;
 							baseCandKey = k;
 						}
 					}
 					result.Add(baseCandKey);
-					// The ratio is melody over root, the same direction as line 583.
+					// The ratio is melody over root, the same direction as the input added above.
 					rnnInput[rnnInput.Count - 1] = baseCandKey != -1 ? (float)(Frequency.Of[melodyKey] / Frequency.Of[baseCandKey]) : initialInput;
 				} else if (referenceRootKey != -1) {
 					result.Add(referenceRootKey);
@@ -726,24 +725,24 @@ namespace NekoChord {
 		/// length). Keys of -1 and indices past the end are ignored. Ties keep the smaller offset.
 		/// If every key is -1, the result is 0.
 		/// </summary>
-		private static int GetShiftDeltaToKeyC(IList<int> melodyKeys, int start, int length) {
-			var minValue = int.MaxValue;
-			var minPosition = 0;
+		private static int GetShiftDeltaToKeyC(IList<int> keys, int start, int length) {
+			var minSharpCount = int.MaxValue;
+			var bestShift = 0;
 			for (int j = 0; j < 12; j++) {
 				var sharpCount = 0;
 				for (int i = start; i < start + length; i++) {
-					if (i < melodyKeys.Count && melodyKeys[i] != -1) {
-						if (Pitch.IsSharp(melodyKeys[i] + j)) {
+					if (i < keys.Count && keys[i] != -1) {
+						if (Pitch.IsSharp(keys[i] + j)) {
 							sharpCount++;
 						}
 					}
 				}
-				if (sharpCount < minValue) {
-					minValue = sharpCount;
-					minPosition = j;
+				if (sharpCount < minSharpCount) {
+					minSharpCount = sharpCount;
+					bestShift = j;
 				}
 			}
-			return minPosition;
+			return bestShift;
 		}
 
 		/// <summary>
@@ -832,7 +831,7 @@ namespace NekoChord {
 		/// 参照パートを含む不協和を、小節の開始側は5、終了側は1となるよう
 		/// 位置に応じて線形に重み付けして評価する
 		/// </summary>
-		private static double ExistsDissonance(IList<VerificationUnit> verificationUnits, AppModel setting, int referenceRootPart, int startPosition, int length, CancellationTokenSource cancellationToken) {
+		private static double ExistsDissonance(IList<VerificationUnit> verificationUnits, AppModel setting, int referencePart, int startPosition, int length, CancellationTokenSource cancellationToken) {
 			double judge = 0;
 			if (MainWindow.Model.BasicSetting.AdjustToHarmonic) {
 				var errors = new List<DissonanceError>();
@@ -873,9 +872,9 @@ namespace NekoChord {
 				}
 
 				foreach (var error in errors) {
-					if (error.Note1.Part == referenceRootPart) {
+					if (error.Note1.Part == referencePart) {
 						judge += Weight(error.Note2.Tick, startPosition, length);
-					} else if (error.Note2.Part == referenceRootPart) {
+					} else if (error.Note2.Part == referencePart) {
 						judge += Weight(error.Note1.Tick, startPosition, length);
 					}
 				}
@@ -893,9 +892,9 @@ namespace NekoChord {
 
 		/// <summary>
 		/// Counts the parallel or hidden fifths and octaves in which the reference note starts at
-		/// rootStartPosition, at 2 points each. Returns 0 unless AvoidConsecutiveHidden is on.
+		/// startPosition, at 2 points each. Returns 0 unless AvoidConsecutiveHidden is on.
 		/// </summary>
-		private static double ExestsConsecutiveOrHiddenErrors(IList<VerificationUnit> verificationUnits, AppModel setting, int referenceRootPart, int rootStartPosition, CancellationTokenSource cancellationToken) {
+		private static double ExestsConsecutiveOrHiddenErrors(IList<VerificationUnit> verificationUnits, AppModel setting, int referencePart, int startPosition, CancellationTokenSource cancellationToken) {
 
 			int error = 0;
 
@@ -905,8 +904,8 @@ namespace NekoChord {
 					.Union(DissonanceVerification.VerifyHidden8(setting, verificationUnits, cancellationToken)
 					.Union(DissonanceVerification.VerifyHidden5(setting, verificationUnits, cancellationToken))))) {
 
-					if ((e.Note1.Part == referenceRootPart && e.Note1.Tick == rootStartPosition) ||
-						  (e.Note2.Part == referenceRootPart && e.Note2.Tick == rootStartPosition)) {
+					if ((e.Note1.Part == referencePart && e.Note1.Tick == startPosition) ||
+						  (e.Note2.Part == referencePart && e.Note2.Tick == startPosition)) {
 						error++;
 					}
 				}
@@ -925,10 +924,10 @@ namespace NekoChord {
 				previousRoot = root;
 			}
 
-			int semitone = MainWindow.Model.BasicSetting.AllowOcturveJump ? 24 : 12;
+			int maxInterval = MainWindow.Model.BasicSetting.AllowOcturveJump ? 24 : 12;
 
-			if (root > previousRoot + semitone) {
-				while (root > previousRoot + semitone) {
+			if (root > previousRoot + maxInterval) {
+				while (root > previousRoot + maxInterval) {
 					root = Pitch.ToLowerOcturve(root);
 				}
 				while (root < 0) {
@@ -937,8 +936,8 @@ namespace NekoChord {
 				return root;
 			}
 
-			if (root < previousRoot - semitone) {
-				while (root < previousRoot - semitone) {
+			if (root < previousRoot - maxInterval) {
+				while (root < previousRoot - maxInterval) {
 					root = Pitch.ToUpperOcturve(root);
 				}
 				while (root >= 108) {

@@ -46,30 +46,30 @@ namespace NekoChord
                 foreach (DataRow row in Settings.Rows)
                 {
                     bool isFavorite;
-                    double x1;
-                    double x2;
-                    double x3;
-                    double x4;
-                    double x5;
+                    double ratio1;
+                    double ratio2;
+                    double ratio3;
+                    double ratio4;
+                    double ratio5;
                     if (bool.TryParse(row[0].ToString(), out isFavorite)
                         && row[1].ToString().Length > 0
-                        && double.TryParse(row[2].ToString(), out x1))
+                        && double.TryParse(row[2].ToString(), out ratio1))
                     {
                         // Each later ratio is read only if all earlier ones parsed, so the ratios
                         // kept are always a leading run with no gaps.
-                        if (double.TryParse(row[3].ToString(), out x2))
+                        if (double.TryParse(row[3].ToString(), out ratio2))
                         {
-                            if (double.TryParse(row[4].ToString(), out x3))
+                            if (double.TryParse(row[4].ToString(), out ratio3))
                             {
-                                if (double.TryParse(row[5].ToString(), out x4))
+                                if (double.TryParse(row[5].ToString(), out ratio4))
                                 {
-                                    if (double.TryParse(row[6].ToString(), out x5))
+                                    if (double.TryParse(row[6].ToString(), out ratio5))
                                     {
                                         result.Add(new ChordSetting
                                         {
                                             Name = row[1].ToString(),
                                             IsFavorite = isFavorite,
-                                            Ratios = { x1, x2, x3, x4, x5 }
+                                            Ratios = { ratio1, ratio2, ratio3, ratio4, ratio5 }
                                         });
                                     }
                                     else
@@ -78,7 +78,7 @@ namespace NekoChord
                                         {
                                             Name = row[1].ToString(),
                                             IsFavorite = isFavorite,
-                                            Ratios = { x1, x2, x3, x4 }
+                                            Ratios = { ratio1, ratio2, ratio3, ratio4 }
                                         });
                                     }
                                 }
@@ -88,7 +88,7 @@ namespace NekoChord
                                     {
                                         Name = row[1].ToString(),
                                         IsFavorite = isFavorite,
-                                        Ratios = { x1, x2, x3 }
+                                        Ratios = { ratio1, ratio2, ratio3 }
                                     });
                                 }
                             }
@@ -98,7 +98,7 @@ namespace NekoChord
                                 {
                                     Name = row[1].ToString(),
                                     IsFavorite = isFavorite,
-                                    Ratios = { x1, x2 }
+                                    Ratios = { ratio1, ratio2 }
                                 });
                             }
                         }
@@ -108,7 +108,7 @@ namespace NekoChord
                             {
                                 Name = row[1].ToString(),
                                 IsFavorite = isFavorite,
-                                Ratios = { x1 }
+                                Ratios = { ratio1 }
                             });
                         }
                     }
@@ -204,13 +204,13 @@ namespace NekoChord
             {
                 for (int i = 0; i < left.Rows.Count; i++)
                 {
-                    object[] leftRows = left.Rows[i].ItemArray;
-                    object[] rightRows = right.Rows[i].ItemArray;
-                    if (leftRows.Length == rightRows.Length)
+                    object[] leftItems = left.Rows[i].ItemArray;
+                    object[] rightItems = right.Rows[i].ItemArray;
+                    if (leftItems.Length == rightItems.Length)
                     {
-                        for (int j = 0; j < leftRows.Length; j++)
+                        for (int j = 0; j < leftItems.Length; j++)
                         {
-                            if (!leftRows[j].Equals(rightRows[j]))
+                            if (!leftItems[j].Equals(rightItems[j]))
                             {
                                 return false;
                             }

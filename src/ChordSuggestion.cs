@@ -73,10 +73,10 @@ namespace NekoChord {
                 return null;
             }
 
-            List<int> removable = new List<int>();
+            List<int> knownRelativeKeys = new List<int>();
             foreach (var k1 in knownKeysInOct4) {
-                if (!removable.Contains(Pitch.ToRelativeKey(k1))) {
-                    removable.Add(Pitch.ToRelativeKey(k1));
+                if (!knownRelativeKeys.Contains(Pitch.ToRelativeKey(k1))) {
+                    knownRelativeKeys.Add(Pitch.ToRelativeKey(k1));
                 }
             }
 
@@ -89,7 +89,7 @@ namespace NekoChord {
                 }
                 // A chord with N ratios has N+1 keys, so it is only tried when it has at least as
                 // many intervals as there are distinct known pitch classes.
-                if (setting.Ratios.Count >= removable.Count) {
+                if (setting.Ratios.Count >= knownRelativeKeys.Count) {
                     if (setting.IsFavorite || !model.Keyboard.IsFavoriteOnly)  {
                         tasks.Add(Task.Run(() => {
                             List<SuggestionResult> suggestions = new List<SuggestionResult>();
@@ -112,11 +112,11 @@ namespace NekoChord {
                                 // tried. Example: known 48..55 and chord 48..55 give start
                                 // 48-55=-7 and end 8+8-7=9.
                                 var end = knownKeysInOct4.Max() - knownKeysInOct4.Min() + 1 + chordKeys.Max() - chordKeys.Min() + 1 + start;
-                                for (int count = start; count <= end; count++) {
+                                for (int offset = start; offset <= end; offset++) {
                                     // すべてのパターン試行するためにずらして添え字を書き換える
                                     var nextChordKeys = new List<int>(chordKeys);
                                     for (int i = 0; i < nextChordKeys.Count; i++) {
-                                        nextChordKeys[i] += count;
+                                        nextChordKeys[i] += offset;
                                     }
                                     if (HitAllKnownKeys(knownKeysInOct4, nextChordKeys)) {
                                         // 既出の音を完全8度で調ごとに直した配列を作る（共通の音が混線していると感知できるように、元のリストはいじらない）
@@ -178,12 +178,12 @@ namespace NekoChord {
         /// </summary>
         private static bool MatchesKnownDistanceToChord(IList<int> knownKeys, IList<int> chordKeys) {
 
-            List<(int distance, int[] keys)> questionNum = new List<(int, int[])>();
+            List<(int distance, int[] keys)> knownDistances = new List<(int, int[])>();
             for (int i = 0; i < knownKeys.Count - 1; i++) {
-                questionNum.Add((knownKeys[i + 1] - knownKeys[i], new int[] { knownKeys[i + 1], knownKeys[i] }));
+                knownDistances.Add((knownKeys[i + 1] - knownKeys[i], new int[] { knownKeys[i + 1], knownKeys[i] }));
             }
 
-            List<(int distance, int[] keys)> answerNum = new List<(int, int[])>();
+            List<(int distance, int[] keys)> chordDistances = new List<(int, int[])>();
 
             // 選ぶ２音によっては、オクターヴ差が１つ分余計に出来る可能性がある
             foreach (var keyCombination in MathUtil.Combination(chordKeys, 2).Select(x => x.ToArray())) {
@@ -193,15 +193,15 @@ namespace NekoChord {
                     // Each chord interval is listed again with up to four octaves added or
                     // removed, so a known interval that spans extra octaves can still be matched.
                     for (int i = -4; i <= 4; i++) {
-                        answerNum.Add((Math.Abs(maxKey - minKey + 12 * i), new int[] { maxKey, minKey }));
+                        chordDistances.Add((Math.Abs(maxKey - minKey + 12 * i), new int[] { maxKey, minKey }));
                     }
                 }
             }
 
             // 両方の配列から同値のものを１つ取り出して相殺し、確かめる配列からは１つ取り除く。
             // 確認の為に必要な数がもともと多く、自分自身に適用しようとしても、自分から足りない種類の音を補うチャンスがなくて失敗すると見込まれるので、自分自身に対してのテストは行われない。
-            foreach (var knownDistance in questionNum) {
-                var index = answerNum.FindIndex(c => {
+            foreach (var knownDistance in knownDistances) {
+                var index = chordDistances.FindIndex(c => {
                     for (int i = -4; i <= 4; i++) {
                         if (c.distance == knownDistance.distance + 12 * i) {
                             return true;
@@ -210,7 +210,7 @@ namespace NekoChord {
                     return false;
                 });
                 if (index >= 0) {
-                    answerNum.RemoveAt(index);
+                    chordDistances.RemoveAt(index);
                 } else {
                     return false;
                 }

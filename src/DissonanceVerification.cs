@@ -140,15 +140,15 @@ namespace NekoChord
                 if (token.IsCancellationRequested)
                     return new List<VerificationUnit>();
 
-                var c = new VerificationUnit();
+                var unit = new VerificationUnit();
                 foreach (var p in parts)
-                    c.Notes.Add(p[i]);
+                    unit.Notes.Add(p[i]);
 
                 // A column identical to the previous one is not added. Units are therefore points
                 // where the sounding notes change, not individual ticks, and "next unit" in the
                 // later checks means the next change.
-                if (result.Count == 0 || !result.Last().Equals(c))
-                    result.Add(c);
+                if (result.Count == 0 || !result.Last().Equals(unit))
+                    result.Add(unit);
             }
             return result;
         }
@@ -785,13 +785,13 @@ namespace NekoChord
 
                         var lowKey2 = Math.Min(n2[0].Key, n2[1].Key);
                         var highKey2 = Math.Max(n2[0].Key, n2[1].Key);
-                        var lowKeyInOcturve42 = Pitch.ToKeyInOcturve4(lowKey2);
-                        var highKeyInOcturve42 = Pitch.ToKeyInOcturve4(highKey2);
-                        if (highKeyInOcturve42 < lowKeyInOcturve42)
-                            highKeyInOcturve42 = Pitch.ToUpperOcturve(highKeyInOcturve42);
+                        var lowKey2InOcturve4 = Pitch.ToKeyInOcturve4(lowKey2);
+                        var highKey2InOcturve4 = Pitch.ToKeyInOcturve4(highKey2);
+                        if (highKey2InOcturve4 < lowKey2InOcturve4)
+                            highKey2InOcturve4 = Pitch.ToUpperOcturve(highKey2InOcturve4);
 
-                        var f3 = Frequency.Of[lowKeyInOcturve42];
-                        var f4 = Frequency.Of[highKeyInOcturve42];
+                        var f3 = Frequency.Of[lowKey2InOcturve4];
+                        var f4 = Frequency.Of[highKey2InOcturve4];
 
                         if (Frequency.IsSameRatio(f4 / f3, ratio)
                             && ((n1[0].Location.Part == n2[0].Location.Part
@@ -948,16 +948,15 @@ namespace NekoChord
                     && IsJumping(soprano1, soprano2, ratio3rd)
                     && ((IsRising(soprano1, soprano2) && IsRising(bass1, bass2)) || (IsDowning(soprano1, soprano2) && IsDowning(bass1, bass2))))
                 {
-                    // Despite the names, the first value is the soprano and the second is the
-                    // bass. The folded soprano is raised an octave when it lies below the folded
-                    // bass, so f1/f2 is at least 1.
-                    var lowKeyInOcturve4 = Pitch.ToKeyInOcturve4(soprano2.Key);
-                    var highKeyInOcturve4 = Pitch.ToKeyInOcturve4(bass2.Key);
-                    if (lowKeyInOcturve4 < highKeyInOcturve4)
-                        lowKeyInOcturve4 = Pitch.ToUpperOcturve(lowKeyInOcturve4);
+                    // The folded soprano is raised an octave when it lies below the folded bass, so
+                    // f1/f2 is at least 1.
+                    var sopranoKeyInOcturve4 = Pitch.ToKeyInOcturve4(soprano2.Key);
+                    var bassKeyInOcturve4 = Pitch.ToKeyInOcturve4(bass2.Key);
+                    if (sopranoKeyInOcturve4 < bassKeyInOcturve4)
+                        sopranoKeyInOcturve4 = Pitch.ToUpperOcturve(sopranoKeyInOcturve4);
 
-                    var f1 = Frequency.Of[lowKeyInOcturve4];
-                    var f2 = Frequency.Of[highKeyInOcturve4];
+                    var f1 = Frequency.Of[sopranoKeyInOcturve4];
+                    var f2 = Frequency.Of[bassKeyInOcturve4];
 
                     if (!Frequency.IsSameRatio(f1 / f2, ratio5th))
                         continue;
