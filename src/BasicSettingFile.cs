@@ -50,12 +50,12 @@ namespace NekoChord
                         {
                             return setting;
                         }
-                        var s = reader.ReadLine();
-                        if (s == null)
+                        var dlsFolder = reader.ReadLine();
+                        if (dlsFolder == null)
                         {
                             return setting;
                         }
-                        setting.DlsFolder = s;
+                        setting.DlsFolder = dlsFolder;
                     }
 
                     if (reader.ReadLine() == null)

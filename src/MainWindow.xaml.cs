@@ -82,25 +82,25 @@ namespace NekoChord
                 }
 
                 var length = (int)(22050 * time);
-                var absMaxIndex = -1;
-                var absMaxValue = double.MinValue;
+                var maxIndex = -1;
+                var maxValue = double.MinValue;
                 // This finds the largest positive sample, not the largest magnitude. Starting the
                 // window there keeps repeated drawings of the same notes lined up.
                 for (int i = 0; i < wave.Count; i++)
                 {
-                    if (absMaxValue < wave[i])
+                    if (maxValue < wave[i])
                     {
-                        absMaxIndex = i;
-                        absMaxValue = wave[i];
+                        maxIndex = i;
+                        maxValue = wave[i];
                     }
                 }
                 // When the window would run past the end, it is moved back by one length so it
                 // still covers a full window where the sound allows.
-                if (absMaxIndex + length >= wave.Count)
+                if (maxIndex + length >= wave.Count)
                 {
-                    absMaxIndex -= length;
+                    maxIndex -= length;
                 }
-                wave = wave.Skip(absMaxIndex).Take(length).ToList();
+                wave = wave.Skip(maxIndex).Take(length).ToList();
             }
 
             for (int i = 0; i < wave.Count; i++)
@@ -277,7 +277,7 @@ namespace NekoChord
             };
 
             var note = new Note(Pitch.ToAbsoluteKey(4, 9), 10, false);
-            for (int i = 0; i < 384; i++)
+            for (int i = 0; i < (int)NoteType.Whole; i++)
             {
                 part.Notes.Add(note);
             }
@@ -309,30 +309,30 @@ namespace NekoChord
                 sourceWave.Add((double)wave[i] / absMax);
             }
 
-            var wave2 = new List<double>();
+            var points = new List<double>();
             // A step of Count / 200 keeps between 200 and 399 points once Count reaches 200, e.g.
             // 441 samples gives step 2 and 221 points. Below 200, every sample is kept.
-            int count = sourceWave.Count / 200;
-            if (count == 0)
+            int step = sourceWave.Count / 200;
+            if (step == 0)
             {
-                count = 1;
+                step = 1;
             }
 
-            for (int i = 0; i < sourceWave.Count; i += count)
+            for (int i = 0; i < sourceWave.Count; i += step)
             {
-                wave2.Add(sourceWave[i]);
+                points.Add(sourceWave[i]);
             }
 
-            for (int i = 0; i < wave2.Count - 1; i++)
+            for (int i = 0; i < points.Count - 1; i++)
             {
                 var j = i + 1;
 
-                var y1 = double.IsNaN(wave2[i]) ? 0 : wave2[i];
-                var y2 = double.IsNaN(wave2[j]) ? 0 : wave2[j];
+                var y1 = double.IsNaN(points[i]) ? 0 : points[i];
+                var y2 = double.IsNaN(points[j]) ? 0 : points[j];
 
                 // The last point lands at (n-1)/n of the usable width, not at its right end.
-                var x1 = ((double)i) / wave2.Count * (this.settingWindow.canvasWaveformDls.Width - 10) + 5;
-                var x2 = ((double)j) / wave2.Count * (this.settingWindow.canvasWaveformDls.Width - 10) + 5;
+                var x1 = ((double)i) / points.Count * (this.settingWindow.canvasWaveformDls.Width - 10) + 5;
+                var x2 = ((double)j) / points.Count * (this.settingWindow.canvasWaveformDls.Width - 10) + 5;
 
                 var dy1 = -y1 * (this.settingWindow.canvasWaveformDls.Height / 2 - 5) + this.settingWindow.canvasWaveformDls.Height / 2;
                 var dy2 = -y2 * (this.settingWindow.canvasWaveformDls.Height / 2 - 5) + this.settingWindow.canvasWaveformDls.Height / 2;
@@ -436,8 +436,7 @@ namespace NekoChord
 
             var note = new Note(Pitch.ToAbsoluteKey(4, 9), 10, false);
             // 1920 copies of the note, rendered with the internal sound source.
-            var range = 1920d;
-            for (int i = 0; i < range; i++)
+            for (int i = 0; i < 1920; i++)
             {
                 part.Notes.Add(note);
             }
@@ -461,27 +460,27 @@ namespace NekoChord
                 sourceWave.Add((double)wave[i] / absMax);
             }
 
-            var wave2 = new List<double>();
-            int count = sourceWave.Count / 200;
-            if (count == 0)
+            var points = new List<double>();
+            int step = sourceWave.Count / 200;
+            if (step == 0)
             {
-                count = 1;
+                step = 1;
             }
 
-            for (int i = 0; i < sourceWave.Count; i += count)
+            for (int i = 0; i < sourceWave.Count; i += step)
             {
-                wave2.Add(sourceWave[i]);
+                points.Add(sourceWave[i]);
             }
 
-            for (int i = 0; i < wave2.Count - 1; i++)
+            for (int i = 0; i < points.Count - 1; i++)
             {
                 var j = i + 1;
 
-                var y1 = double.IsNaN(wave2[i]) ? 0 : wave2[i];
-                var y2 = double.IsNaN(wave2[j]) ? 0 : wave2[j];
+                var y1 = double.IsNaN(points[i]) ? 0 : points[i];
+                var y2 = double.IsNaN(points[j]) ? 0 : points[j];
 
-                var x1 = ((double)i) / wave2.Count * (this.settingWindow.canvasWaveformManual.Width - 10) + 5;
-                var x2 = ((double)j) / wave2.Count * (this.settingWindow.canvasWaveformManual.Width - 10) + 5;
+                var x1 = ((double)i) / points.Count * (this.settingWindow.canvasWaveformManual.Width - 10) + 5;
+                var x2 = ((double)j) / points.Count * (this.settingWindow.canvasWaveformManual.Width - 10) + 5;
 
                 var dy1 = -y1 * (this.settingWindow.canvasWaveformManual.Height / 2 - 5) + this.settingWindow.canvasWaveformManual.Height / 2;
                 var dy2 = -y2 * (this.settingWindow.canvasWaveformManual.Height / 2 - 5) + this.settingWindow.canvasWaveformManual.Height / 2;

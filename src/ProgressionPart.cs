@@ -25,9 +25,9 @@ namespace NekoChord
             Name = "A";
             // Clearing first means repeated calls leave exactly one primitive, not a growing list.
             Primitives.Clear();
-            ProgressionPrimitive a = new ProgressionPrimitive();
-            a.SetInitialValue();
-            Primitives.Add(a);
+            ProgressionPrimitive primitive = new ProgressionPrimitive();
+            primitive.SetInitialValue();
+            Primitives.Add(primitive);
             MaxLength = 16;
         }
         /// <summary>

@@ -310,17 +310,17 @@ namespace NekoChord
                 textTitle.Text = Model.Name;
 
                 // Each chord counts as one bar of the section.
-                int ticks = 0;
+                int bars = 0;
                 // An empty section gives 0 bars.
                 foreach (ProgressionPrimitive p in Model.Primitives)
                 {
-                    ticks += p.Chords.Count;
+                    bars += p.Chords.Count;
                 }
-                textNumerator.Text = ticks.ToString();
+                textNumerator.Text = bars.ToString();
                 textNumerator.Foreground = Brushes.IndianRed;
                 // The count is drawn in red until the used bars exactly equal MaxLength; going
                 // over it is also shown in red.
-                if (ticks == Model.MaxLength)
+                if (bars == Model.MaxLength)
                 {
                     textNumerator.Foreground = Brushes.DarkBlue;
                 }

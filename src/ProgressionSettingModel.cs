@@ -163,32 +163,32 @@ namespace NekoChord
             {
                 for (int i = 0; i < left.Rows.Count; i++)
                 {
-                    object[] leftRows = left.Rows[i].ItemArray;
-                    object[] rightRows = right.Rows[i].ItemArray;
-                    if (leftRows.Length == rightRows.Length)
+                    object[] leftCells = left.Rows[i].ItemArray;
+                    object[] rightCells = right.Rows[i].ItemArray;
+                    if (leftCells.Length == rightCells.Length)
                     {
-                        for (int j = 0; j < leftRows.Length - 1; j++)
+                        for (int j = 0; j < leftCells.Length - 1; j++)
                         {
-                            if (!leftRows[j].Equals(rightRows[j]))
+                            if (!leftCells[j].Equals(rightCells[j]))
                             {
                                 return false;
                             }
                         }
                         // Assumes the last column is a DetailDataTable on both sides. A null here
                         // throws instead of returning false.
-                        var leftChords = leftRows[leftRows.Length - 1] as DetailDataTable;
-                        var rightChords = rightRows[rightRows.Length - 1] as DetailDataTable;
+                        var leftChords = leftCells[leftCells.Length - 1] as DetailDataTable;
+                        var rightChords = rightCells[rightCells.Length - 1] as DetailDataTable;
                         if (leftChords.Columns.Count == rightChords.Columns.Count && leftChords.Rows.Count == rightChords.Rows.Count)
                         {
                             for (int j = 0; j < leftChords.Rows.Count; j++)
                             {
-                                object[] leftDetailRows = leftChords.Rows[j].ItemArray;
-                                object[] rightDetailRows = rightChords.Rows[j].ItemArray;
-                                if (leftDetailRows.Length == rightDetailRows.Length)
+                                object[] leftDetailCells = leftChords.Rows[j].ItemArray;
+                                object[] rightDetailCells = rightChords.Rows[j].ItemArray;
+                                if (leftDetailCells.Length == rightDetailCells.Length)
                                 {
-                                    for (int k = 0; k < leftDetailRows.Length; k++)
+                                    for (int k = 0; k < leftDetailCells.Length; k++)
                                     {
-                                        if (!leftDetailRows[k].Equals(rightDetailRows[k]))
+                                        if (!leftDetailCells[k].Equals(rightDetailCells[k]))
                                         {
                                             return false;
                                         }

@@ -94,10 +94,10 @@ namespace NekoChord
             // Uses the last beat's bar size for all appended bars. For example, a bar of 96 ticks
             // and bars = 2 adds 192 rests per part.
             var beat = model.Editor.Score.Beats[model.Editor.Score.Beats.Keys.Last()];
-            int added = beat.ToBarSizeInTick();
+            int barSize = beat.ToBarSizeInTick();
             foreach (var part in model.Editor.Score.Parts)
             {
-                for (int i = 0; i < added * bars; i++)
+                for (int i = 0; i < barSize * bars; i++)
                 {
                     part.Notes.Add(null);
                 }
@@ -156,28 +156,28 @@ namespace NekoChord
                 for (int i = 0; i < part.Notes.Count; )
                 {
                     int length = GetNoteEndPosition(part, i) - i + 1;
-                    bool valid = true;
+                    bool invalid = true;
                     foreach (int v in Enum.GetValues(typeof(NoteType)))
                     {
                         if ((i % v) == 0)
                         {
-                            valid = false;
+                            invalid = false;
                             break;
                         }
                     }
-                    if (!valid)
+                    if (!invalid)
                     {
-                        valid = true;
+                        invalid = true;
                         foreach (int v in Enum.GetValues(typeof(NoteType)))
                         {
                             if ((length % v) == 0)
                             {
-                                valid = false;
+                                invalid = false;
                                 break;
                             }
                         }
                     }
-                    if (valid)
+                    if (invalid)
                     {
                         for (int j = 0; j < length; j++)
                         {
