@@ -198,7 +198,7 @@ namespace NekoChord
                 // switching form does not undo the other tabs. A copy of the beat is taken, so the
                 // saved value does not depend on whether the reset replaces the Beat object or
                 // changes it in place.
-                var previous拍子 = Model.Beat.Clone();
+                var previousBeat = Model.Beat.Clone();
                 var previousLength = Model.Parts.First().MaxLength;
                 switch (Model.Format)
                 {
@@ -220,7 +220,7 @@ namespace NekoChord
                     default:
                         throw new InvalidOperationException();
                 }
-                Model.Beat = previous拍子;
+                Model.Beat = previousBeat;
                 foreach (var part in Model.Parts)
                     part.MaxLength = previousLength;
                 UpdateView();
@@ -436,8 +436,8 @@ namespace NekoChord
                 // 192 ≈ 0.00245 s. If a 4/4 bar were 384 ticks, a bar would last about 0.941 s.
                 var baseSecond = 120.0 / tempo;
                 var tickSecond = 1.0 / 192 * baseSecond;
-                var songLength = (int)new Beat() { Numerator = Numerator._4, Denominator = Denominator._4 }.ToBarSizeInTick();
-                var secondOfBar = tickSecond * songLength; //小節ごとの周期
+                var barSizeInTick = new Beat() { Numerator = Numerator._4, Denominator = Denominator._4 }.ToBarSizeInTick();
+                var secondOfBar = tickSecond * barSizeInTick; //小節ごとの周期
                 var totalPlaySecond = sequence.Count * secondOfBar; //なる時間
                 await Play(sequence, tempo);
                 // The clock starts once the sound has started, so time spent preparing the sound
@@ -494,8 +494,8 @@ namespace NekoChord
                         {
                             // Every child is reset to black first so that only one TextBlock is
                             // orange at a time.
-                            foreach (var k in panelProgression.Children)
-                                ((TextBlock)k).Foreground = Brushes.Black;
+                            foreach (var child in panelProgression.Children)
+                                ((TextBlock)child).Foreground = Brushes.Black;
                             ((panelProgression.Children[i] as TextBlock)).Foreground = Brushes.DarkOrange; //nowBarに対応するワードをマーキング
                             break;
                         }
@@ -518,9 +518,9 @@ namespace NekoChord
         /// </summary>
         private static void AddRange(IList<ProgressionPrimitive> primitives, IList<ProgressionChord> chords)
         {
-            foreach (var list in primitives)
-                foreach (var f in list.Chords)
-                    chords.Add(f);
+            foreach (var primitive in primitives)
+                foreach (var chord in primitive.Chords)
+                    chords.Add(chord);
         }
 
         /// <summary>
@@ -752,15 +752,15 @@ namespace NekoChord
             // There is one Part per voice, sized to the chord with the most keys; an empty
             // progression or chords without keys give no parts.
             int maxKeyLength = 0;
-            foreach (var list in progression)
-                foreach (var c in list.Chords)
+            foreach (var primitive in progression)
+                foreach (var c in primitive.Chords)
                     maxKeyLength = Math.Max(c.Keys.Count, maxKeyLength);
             var parts = new List<Part>();
             for (int i = 0; i < maxKeyLength; i++)
                 parts.Add(new Part());
-            foreach (var list in progression)
+            foreach (var primitive in progression)
             {
-                foreach (var c in list.Chords)
+                foreach (var c in primitive.Chords)
                 {
                     var notes = new List<Note>();
                     for (int k = 0; k < c.Keys.Count; k++)

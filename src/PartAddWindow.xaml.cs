@@ -18,7 +18,7 @@ namespace NekoChord
 				// Falls back to Chorus when none of the first three buttons is checked.
 				if ( this.radioMelody.IsChecked == true ) return PartType.Melody;
 				if ( this.radioRoot.IsChecked == true ) return PartType.Root;
-				if ( this.radioOther.IsChecked == true ) return PartType.Chord;
+				if ( this.radioChord.IsChecked == true ) return PartType.Chord;
 				return PartType.Chorus;
 			}
 		}

@@ -45,7 +45,7 @@ namespace NekoChord
 					item.Children.Add(new Ellipse { Width = 10, Height = 10, Fill = GradationBrush.From(MainWindow.Model.Editor.Score.Parts[i].Color) });
 					// Type 0 is labelled Melody; any type other than Root or Chord is labelled
 					// Chorus.
-					item.Children.Add(new TextBlock { Margin = new Thickness(5, 0, 0, 0), Text = MainWindow.Model.Editor.Score.Parts[i].Name + "/" + ((int)MainWindow.Model.Editor.Score.Parts[i].Type == 0 ? Properties.Resources.Melody : MainWindow.Model.Editor.Score.Parts[i].Type == PartType.Root ? Properties.Resources.Root : MainWindow.Model.Editor.Score.Parts[i].Type == PartType.Chord ? Properties.Resources.Chord : Properties.Resources.Chorus) });
+					item.Children.Add(new TextBlock { Margin = new Thickness(5, 0, 0, 0), Text = MainWindow.Model.Editor.Score.Parts[i].Name + "/" + (MainWindow.Model.Editor.Score.Parts[i].Type == PartType.Melody ? Properties.Resources.Melody : MainWindow.Model.Editor.Score.Parts[i].Type == PartType.Root ? Properties.Resources.Root : MainWindow.Model.Editor.Score.Parts[i].Type == PartType.Chord ? Properties.Resources.Chord : Properties.Resources.Chorus) });
 
 					combo.Items.Add(item);
 				}

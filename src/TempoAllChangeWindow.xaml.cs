@@ -57,9 +57,9 @@ namespace NekoChord
 
         private void OKClicked(object sender, RoutedEventArgs e)
         {
-            int f;
+            int offset;
             // Close() raises Closed, which clears the flag, so the flag must be set after Close().
-            if (Int32.TryParse(textTempo.Text, out f) && lowerBound <= f && f <= upperBound) { IncreaseDecrease = f; Close(); SuccessfullyClosed = true; }
+            if (Int32.TryParse(textTempo.Text, out offset) && lowerBound <= offset && offset <= upperBound) { IncreaseDecrease = offset; Close(); SuccessfullyClosed = true; }
             else { Close(); SuccessfullyClosed = false; }
         }
 

@@ -32,22 +32,22 @@ namespace NekoChord
 
         private void UpClicked(object sender, RoutedEventArgs e)
         {
-            int d;
+            int tempo;
             // A step that would leave 32 to 255 is ignored, and unparsable text is left unchanged.
-            if (Int32.TryParse(textTempo.Text, out d)) { d++; if (d <= 255) { textTempo.Text = d.ToString(); } }
+            if (Int32.TryParse(textTempo.Text, out tempo)) { tempo++; if (tempo <= 255) { textTempo.Text = tempo.ToString(); } }
         }
         private void DownClicked(object sender, RoutedEventArgs e)
         {
-            int d;
-            if (Int32.TryParse(textTempo.Text, out d)) { d--; if (d >= 32) { textTempo.Text = d.ToString(); } }
+            int tempo;
+            if (Int32.TryParse(textTempo.Text, out tempo)) { tempo--; if (tempo >= 32) { textTempo.Text = tempo.ToString(); } }
         }
 
         private void OKClicked(object sender, RoutedEventArgs e)
         {
-            int d;
+            int tempo;
             // Unparsable or out-of-range text closes the dialog as a failure. The flag is set
             // after Close(), since Closed resets it.
-            if (Int32.TryParse(textTempo.Text, out d) && 32 <= d && d <= 255) { Tempo = d; Close(); SuccessfullyClosed = true; }
+            if (Int32.TryParse(textTempo.Text, out tempo) && 32 <= tempo && tempo <= 255) { Tempo = tempo; Close(); SuccessfullyClosed = true; }
             else { Close(); SuccessfullyClosed = false; }
         }
 
