@@ -213,352 +213,352 @@ namespace NekoChord
             // Piano
             if (Regex.IsMatch(name, @"Piano_[0-9][A-G](_|#_)Renew"))
             {
-                var s1 = Regex.Match(name, "_.+_").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, "_.+_").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1))
+                    int relativeKey;
+                    switch (noteName.Substring(1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // リラ
             if (Regex.IsMatch(name, @"lyra_[0-9][A-G]_Renew"))
             {
-                var s1 = Regex.Match(name, "_.+_").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, "_.+_").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1))
+                    int relativeKey;
+                    switch (noteName.Substring(1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "A":
-                            i2 = -3;
+                            relativeKey = -3;
                             break;
                         case "B":
-                            i2 = -1;
+                            relativeKey = -1;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // リュート
             if (Regex.IsMatch(name, @"lute_[a-g][0-9]"))
             {
-                var s1 = Regex.Match(name, @"_.+").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(1), out var i1))
+                var noteName = Regex.Match(name, @"_.+").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, 1))
                     {
                         case "c":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "d":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "e":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "f":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "g":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "a":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "b":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 + 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve + 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // チェロ
             if (Regex.IsMatch(name, @"Cello_vt_[0-9][A-G](_|#_)Renew"))
             {
-                var s1 = Regex.Match(name, @"_[0-9][A-G](_|#_)").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, @"_[0-9][A-G](_|#_)").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1))
+                    int relativeKey;
+                    switch (noteName.Substring(1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // フルート
             if (Regex.IsMatch(name, @"FLUTE[1-9][0-9]A"))
             {
-                if (int.TryParse(Regex.Match(name, @"[1-9][0-9]").Value.Substring(0, 2), out var i1))
+                if (int.TryParse(Regex.Match(name, @"[1-9][0-9]").Value.Substring(0, 2), out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(-1, i1);
+                    return Pitch.ToAbsoluteKey(-1, octurve);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // オーボエ
             if (Regex.IsMatch(name, @"Oboe[cC][0-9]"))
             {
-                if (int.TryParse(Regex.Match(name, @"[0-9]").Value, out var i1))
+                if (int.TryParse(Regex.Match(name, @"[0-9]").Value, out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(i1, 0);
+                    return Pitch.ToAbsoluteKey(octurve, 0);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // バイオリン
             if (Regex.IsMatch(name, @"[0-9]+_Viollin_long_[0-9][A-G](#|)"))
             {
-                var s1 = Regex.Match(name, @"_[0-9][A-G](#|)").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, @"_[0-9][A-G](#|)").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1))
+                    int relativeKey;
+                    switch (noteName.Substring(1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // バイオリンvt
             if (Regex.IsMatch(name, @"Viollin_vt_[0-9][A-G](_|#_)Renew"))
             {
-                var s1 = Regex.Match(name, @"_[0-9][A-G](_|#_)").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, @"_[0-9][A-G](_|#_)").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1))
+                    int relativeKey;
+                    switch (noteName.Substring(1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // イギリス
             if (Regex.IsMatch(name, @"Pipe_c[0-9]"))
             {
-                if (int.TryParse(Regex.Match(name, "[0-9]").Value.Substring(0, 1), out var i1))
+                if (int.TryParse(Regex.Match(name, "[0-9]").Value.Substring(0, 1), out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(i1, 0);
+                    return Pitch.ToAbsoluteKey(octurve, 0);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // tsugaru
             if (Regex.IsMatch(name, @"GT_[0-9]+_[A-G][0-9].*_Renew"))
             {
-                var s1 = Regex.Match(name, @"_[A-G][0-9]").Value.Replace("_", "");
-                if (int.TryParse(s1.Substring(1, 1), out var i1))
+                var noteName = Regex.Match(name, @"_[A-G][0-9]").Value.Replace("_", "");
+                if (int.TryParse(noteName.Substring(1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
                     if (name.Contains("-V"))
                     {
-                        return Pitch.ToAbsoluteKey(i1 + 3, i2);
+                        return Pitch.ToAbsoluteKey(octurve + 3, relativeKey);
                     }
                     else
                     {
-                        return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                        return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                     }
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
@@ -566,881 +566,881 @@ namespace NekoChord
             // ピッコロ
             if (Regex.IsMatch(name, @"Piccolo_c[0-9]"))
             {
-                if (int.TryParse(Regex.Match(name, @"[0-9]").Value.Substring(0, 1), out var i1))
+                if (int.TryParse(Regex.Match(name, @"[0-9]").Value.Substring(0, 1), out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(i1, 0);
+                    return Pitch.ToAbsoluteKey(octurve, 0);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // チューバ
             if (Regex.IsMatch(name, @"[0-9]+_tuba_[a-g]"))
             {
-                if (int.TryParse(Regex.Match(name, "[0-9]+").Value, out var i1))
+                if (int.TryParse(Regex.Match(name, "[0-9]+").Value, out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(1, Pitch.DiatonicToChromatic(i1 - 1));
+                    return Pitch.ToAbsoluteKey(1, Pitch.DiatonicToChromatic(octurve - 1));
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // マンドリン
             if (Regex.IsMatch(name, "Mandolin_([a-g]|[A-G])[0-9]"))
             {
-                var s1 = Regex.Match(name.ToUpper(), "[A-G][0-9]").Value;
-                if (int.TryParse(s1.Substring(1, 1), out var i1))
+                var noteName = Regex.Match(name.ToUpper(), "[A-G][0-9]").Value;
+                if (int.TryParse(noteName.Substring(1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // チャイム
             if (Regex.IsMatch(name, @"(e|E)[0-9]_Renew"))
             {
-                if (int.TryParse(Regex.Match(name, @"[0-9]").Value, out var i1))
+                if (int.TryParse(Regex.Match(name, @"[0-9]").Value, out var octurve))
                 {
-                    return Pitch.ToAbsoluteKey(i1 + 1, 4);
+                    return Pitch.ToAbsoluteKey(octurve + 1, 4);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // chime
             if (Regex.IsMatch(name, "chime_[0-9][A-G]_Renew"))
             {
-                var s1 = Regex.Match(name, "[0-9][A-G]").Value;
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, "[0-9][A-G]").Value;
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1, 1))
+                    int relativeKey;
+                    switch (noteName.Substring(1, 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // へ長調_w
             if (Regex.IsMatch(name, @"S_WOMAN_[A-G](|#)[0-9]_.*"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // へ長調_m
             if (Regex.IsMatch(name, @"S_MAN_[A-G](|#)[0-9]_.*"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // ハ長調_w(Van
             if (Regex.IsMatch(name, @"J_WOMAN_[A-G](|#)[0-9]"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // ハ長調_m(Van
             if (Regex.IsMatch(name, @"J_MAN_[A-G](|#)[0-9]"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 - 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve - 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // へ長調_w(new
             if (Regex.IsMatch(name, @"WOMAN_[A-G][0-9](|#)_.+"))
             {
-                var s1 = name.Split('_')[1];
-                if (int.TryParse(s1.Substring(1, 1), out var i1))
+                var noteName = name.Split('_')[1];
+                if (int.TryParse(noteName.Substring(1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Remove(1, 1))
+                    int relativeKey;
+                    switch (noteName.Remove(1, 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // へ長調_m(new
             if (Regex.IsMatch(name, @"MAN_[A-G][0-9](|#)_.+"))
             {
-                var s1 = name.Split('_')[1];
-                if (int.TryParse(s1.Substring(1, 1), out var i1))
+                var noteName = name.Split('_')[1];
+                if (int.TryParse(noteName.Substring(1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Remove(1, 1))
+                    int relativeKey;
+                    switch (noteName.Remove(1, 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1 + 1, i2);
+                    return Pitch.ToAbsoluteKey(octurve + 1, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // フルート
             if (Regex.IsMatch(name, @"Flute_[A-G](|#)[0-9]_Renew"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // リュート
             if (Regex.IsMatch(name, @"Lute_[A-G](|#)[0-9]_Renew"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // ウクレレ
             if (Regex.IsMatch(name, @"Ukulele_[A-G](|#)[0-9]_Renew"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // androidハーモニカ
             if (Regex.IsMatch(name, @"Whistle_[A-G](|#)[0-9]"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // マンドリン
             if (Regex.IsMatch(name, @"Mandolin_[A-G](|#)[0-9]_Renew"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // ハープ
             if (Regex.IsMatch(name, @"Harp_[A-G](|#)[0-9]_Renew"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // ハーモニカ
             if (Regex.IsMatch(name, @"Whistle_Nonvt_[A-G](|#)[0-9]"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // フルート
             if (Regex.IsMatch(name, @"Flute_Nonvt_[A-G](|#)[0-9]"))
             {
-                var s1 = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
-                if (int.TryParse(s1.Substring(s1.Length - 1, 1), out var i1))
+                var noteName = Regex.Match(name, @"[A-G](|#)[0-9]").Value;
+                if (int.TryParse(noteName.Substring(noteName.Length - 1, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(0, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(0, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }
             // チェロ
             if (Regex.IsMatch(name, @"[0-9]+_Cello_Marcato_[0-9][A-G](|#)"))
             {
-                var s1 = Regex.Match(name, @"[0-9][A-G](|#)").Value;
-                if (int.TryParse(s1.Substring(0, 1), out var i1))
+                var noteName = Regex.Match(name, @"[0-9][A-G](|#)").Value;
+                if (int.TryParse(noteName.Substring(0, 1), out var octurve))
                 {
-                    int i2;
-                    switch (s1.Substring(1, s1.Length - 1))
+                    int relativeKey;
+                    switch (noteName.Substring(1, noteName.Length - 1))
                     {
                         case "C":
-                            i2 = 0;
+                            relativeKey = 0;
                             break;
                         case "C#":
-                            i2 = 1;
+                            relativeKey = 1;
                             break;
                         case "D":
-                            i2 = 2;
+                            relativeKey = 2;
                             break;
                         case "D#":
-                            i2 = 3;
+                            relativeKey = 3;
                             break;
                         case "E":
-                            i2 = 4;
+                            relativeKey = 4;
                             break;
                         case "F":
-                            i2 = 5;
+                            relativeKey = 5;
                             break;
                         case "F#":
-                            i2 = 6;
+                            relativeKey = 6;
                             break;
                         case "G":
-                            i2 = 7;
+                            relativeKey = 7;
                             break;
                         case "G#":
-                            i2 = 8;
+                            relativeKey = 8;
                             break;
                         case "A":
-                            i2 = 9;
+                            relativeKey = 9;
                             break;
                         case "A#":
-                            i2 = 10;
+                            relativeKey = 10;
                             break;
                         case "B":
-                            i2 = 11;
+                            relativeKey = 11;
                             break;
                         default:
                             throw new Exception(Resources.UnknownDlsFormat);
                     }
-                    return Pitch.ToAbsoluteKey(i1, i2);
+                    return Pitch.ToAbsoluteKey(octurve, relativeKey);
                 }
                 throw new Exception(Resources.UnknownDlsFormat);
             }

@@ -789,11 +789,11 @@ namespace NekoChord
                     return;
                 }
                 Model.BasicSetting.DlsFolder = dialog.SelectedPath;
-                var (instruments, files) = Sound.Init(dialog.SelectedPath);
+                var (parsedFiles, files) = Sound.Init(dialog.SelectedPath);
                 SaveBasicSetting();
                 this.UpdateViewInstruments();
                 this.UpdateViews(this.UpdateViewBasicSetting, this.UpdateViewDlsSetting, this.editor.UpdateView);
-                this.settingWindow.textMessage.Text = Properties.Resources.Loaded + ": " + instruments + "/" + files;
+                this.settingWindow.textMessage.Text = Properties.Resources.Loaded + ": " + parsedFiles + "/" + files;
             }
             catch (Exception ex)
             {
